@@ -279,6 +279,7 @@ namespace SqliteExtensions.Synchronization
             var result = new List<T>();
             using (var command = _databseConnection.CreateCommand())
             {
+                command.Transaction = _databaseTransaction?._transaction;
                 result = command.Query<T>(query);
             }
             return result;
@@ -293,6 +294,7 @@ namespace SqliteExtensions.Synchronization
             var result = new List<T>();
             using (var command = _databseConnection.CreateCommand())
             {
+                command.Transaction = _databaseTransaction?._transaction;
                 result = command.Query<T>(query, parameters);
             }
             return result;
@@ -440,6 +442,7 @@ namespace SqliteExtensions.Synchronization
                 {
                     using (var command = _databseConnection.CreateCommand())
                     {
+                        command.Transaction = tr;
                         try {
                             // When there has been no earlier synchronization, the lower bound is
                             // the year 200. In effect this only clamps dates that are later than
@@ -476,7 +479,7 @@ namespace SqliteExtensions.Synchronization
                     {
                         applyLogs("MergedIncomingLog", tr);
                         runMigrationScriptsOnNewData(tr);
-                        insertAsyncActions(getIncomingAsyncActionsFromLogs("MergedIncomingLog"), tr);
+                        insertAsyncActions(getIncomingAsyncActionsFromLogs("MergedIncomingLog", tr), tr);
                         tr.Commit();
                         synchronizationStateChanged(SynchronizationStep.InsertingLogsSuccesfull, null);
                     }
@@ -545,7 +548,7 @@ namespace SqliteExtensions.Synchronization
                             updateSynchronizationLogAndInsert(newSyncLog, tr);
                             // Outgoing async actions are queued only after the upload succeeds, in
                             // the same transaction as the new sync log.
-                            insertAsyncActions(getOutgoingAsyncActionsFromLogs("MergedOutgoingLog"), tr);
+                            insertAsyncActions(getOutgoingAsyncActionsFromLogs("MergedOutgoingLog", tr), tr);
                             tr.Commit();
                         }
                         
@@ -574,7 +577,7 @@ namespace SqliteExtensions.Synchronization
             // Actions are read in ascending Id order and then reversed, so the last list element
             // is the oldest action. Work always happens at the end of the list, so removing the
             // finished action with RemoveAt(Count - 1) never shifts the other elements.
-            var actionToExecute  = readAllAsyncActions().Reverse().Select(x => new AsyncActionMetadata { AsyncAction = x, RetriesLeft = _maxNumberOfAsyncActionRetries }).ToList();
+            var actionToExecute  = readAllAsyncActions().AsEnumerable().Reverse().Select(x => new AsyncActionMetadata { AsyncAction = x, RetriesLeft = _maxNumberOfAsyncActionRetries }).ToList();
             var action = actionToExecute.LastOrDefault();
             var numberofActionsToExecute = actionToExecute.Count;
             var hasErrosDuringExecution = false;
@@ -635,7 +638,7 @@ namespace SqliteExtensions.Synchronization
                             AsyncActionParameters = action.AsyncAction.Data
                         };
                         // This reports the start of the next action, even on a retry.
-                        synchronizationStateChanged(SynchronizationStep.AsyncActionExecutedWithError, report);
+                        synchronizationStateChanged(SynchronizationStep.ExecutingAsyncActions, report);
 
                         actionWrapper = getWrapperForAction(action.AsyncAction);
                         actionWrapper.ExecuteAction(action.AsyncAction.Data, afterExecuteAsyncAction);
@@ -978,24 +981,24 @@ namespace SqliteExtensions.Synchronization
             }
         }
 
-        private List<AsyncAction> getIncomingAsyncActionsFromLogs(string incomingLogTable)
+        private List<AsyncAction> getIncomingAsyncActionsFromLogs(string incomingLogTable, SqliteTransaction tr)
         {
             var newActions = new List<AsyncAction>();
             foreach (var action in _registeredActions.Values)
             {
                 // Every registered provider sees all merged logs. Each result becomes an action
                 // keyed by its runtime type.
-                newActions.AddRange(action.ProcessIncomingLogs(getLogRepository(incomingLogTable)).Select(x => new AsyncAction { ActionType = x.GetType(), Data = x }));
+                newActions.AddRange(action.ProcessIncomingLogs(getLogRepository(incomingLogTable, tr)).Select(x => new AsyncAction { ActionType = x.GetType(), Data = x }));
             }
             return newActions;
         }
 
-        private List<AsyncAction> getOutgoingAsyncActionsFromLogs(string outgoingLogTable)
+        private List<AsyncAction> getOutgoingAsyncActionsFromLogs(string outgoingLogTable, SqliteTransaction tr)
         {
             var newActions = new List<AsyncAction>();
             foreach (var action in _registeredActions.Values)
             {
-                newActions.AddRange(action.ProcessOutgoingLogs(getLogRepository(outgoingLogTable)).Select(x => new AsyncAction { ActionType = x.GetType(), Data = x }));
+                newActions.AddRange(action.ProcessOutgoingLogs(getLogRepository(outgoingLogTable, tr)).Select(x => new AsyncAction { ActionType = x.GetType(), Data = x }));
             }
             return newActions;
         }
