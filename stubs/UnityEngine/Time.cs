@@ -1,0 +1,15 @@
+// Stand-in for the Unity engine API (not Unity itself): Time, advanced by
+// UnityEngine.StandIn.EngineLoop.Frame.
+using UnityEngine.StandIn;
+
+namespace UnityEngine
+{
+    public static class Time
+    {
+        /// <summary>Seconds since the loop started (or was last reset).</summary>
+        public static float time => EngineLoop.Time;
+
+        /// <summary>The length of the current frame in seconds.</summary>
+        public static float deltaTime => EngineLoop.DeltaTime;
+    }
+}
