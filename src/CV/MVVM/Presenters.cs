@@ -1,0 +1,36 @@
+using System;
+
+namespace CV.MVVM
+{
+    public interface IWarningDialogPresenter
+    {
+        void Show(string title, string message);
+        void Show(string title, string message, Action onClose);
+        void Close();
+    }
+
+    public interface IOptionDialogPresenter
+    {
+        void Show(string title, string message, string yesText, string noText, Action onYes);
+    }
+
+    public interface IProgressPresenter
+    {
+        void Show(string title, string message);
+        void Close();
+    }
+
+    public interface ITextInputDialogPresenter
+    {
+        void Show(string title, Action<string> onTextEntered);
+    }
+
+    /// <summary>Shows the scene editor; handed on to the view models, no caller here.</summary>
+    public interface ICreatorPresenter { }
+
+    /// <summary>Shows a picture; handed on to the view models, no caller here.</summary>
+    public interface IImagePresenter { }
+
+    /// <summary>Shows a PDF; handed on to the view models, no caller here.</summary>
+    public interface IPdfPresenter { }
+}

@@ -1,0 +1,9 @@
+namespace CV.MVVM
+{
+    public static class Singleton<T> where T : class, new()
+    {
+        private static T _instance;
+
+        public static T Instance => _instance ?? (_instance = new T());
+    }
+}

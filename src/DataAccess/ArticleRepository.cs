@@ -1,0 +1,26 @@
+using System.Linq;
+using SqliteExtensions.Synchronization;
+using TELTALIA.Models;
+using TELTALIA.Models.Mappers;
+
+namespace TELTALIA.DataAccess
+{
+    public class ArticleRepository : IArticleRepository
+    {
+        private SynchronizationService _syncService;
+        private ArticleMapper _articleMapper;
+
+        public ArticleRepository(SynchronizationService syncService)
+        {
+            _syncService = syncService;
+            _articleMapper = new ArticleMapper();
+        }
+
+        public Article GetByUid(long uid)
+        {
+            return _syncService.Query<Models.Queryable.Article>("SELECT * FROM Article WHERE id = @id", new { id = uid })
+                .Select(x => _articleMapper.ToEntity(x))
+                .FirstOrDefault();
+        }
+    }
+}

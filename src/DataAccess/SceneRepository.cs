@@ -1,0 +1,33 @@
+using SqliteExtensions.Synchronization;
+using TELTALIA.Models;
+using TELTALIA.Models.Mappers;
+
+namespace TELTALIA.DataAccess
+{
+    public class SceneRepository : ISceneRepository
+    {
+        private SynchronizationService _syncService;
+        private SceneMapper _sceneMapper;
+
+        public SceneRepository(SynchronizationService syncService)
+        {
+            _syncService = syncService;
+            _sceneMapper = new SceneMapper();
+        }
+
+        public void Update(Scene scene)
+        {
+            _syncService.Update(_sceneMapper.ToQueryable(scene));
+        }
+
+        public void Remove(Scene scene)
+        {
+            _syncService.ExecuteInTransactionIfAlreadyExists(transaction =>
+            {
+                _syncService.DeleteMany(_syncService.Query<Models.Queryable.SceneInPackage>("SELECT * FROM SceneInPackage WHERE scene_id = @scene_id",
+                    new { scene_id = scene.Id.ToString() }));
+                _syncService.Delete(_sceneMapper.ToQueryable(scene));
+            });
+        }
+    }
+}

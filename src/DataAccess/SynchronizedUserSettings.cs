@@ -1,0 +1,6 @@
+namespace TELTALIA.DataAccess
+{
+    public class SynchronizedUserSettings
+    {
+    }
+}

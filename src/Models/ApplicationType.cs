@@ -1,0 +1,8 @@
+namespace TELTALIA.Models
+{
+    public enum ApplicationType
+    {
+        Coach,
+        Player
+    }
+}

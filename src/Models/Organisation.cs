@@ -1,0 +1,6 @@
+namespace TELTALIA.Models
+{
+    public class Organisation
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace TELTALIA.Models
+{
+    public enum PackageType
+    {
+        Single,
+        Group,
+        DownlodablePackage
+    }
+}

@@ -1,0 +1,9 @@
+namespace TELTALIA.Models
+{
+    public enum SceneType
+    {
+        Animation,
+        Picture,
+        Video
+    }
+}
