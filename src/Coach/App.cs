@@ -119,7 +119,7 @@ namespace TELTALIA.Coach
                     Directory.Delete(subDirectory, true);
                 }
 
-                ICSharpCode.SharpZipLib.Zip.ZipConstants.DefaultCodePage = 0; //to fix names in Ukranian windows
+                ICSharpCode.SharpZipLib.Zip.ZipStrings.CodePage = 0; //to fix names in Ukranian windows
 
                 _dataAccessSetup = ServiceLocator.Instance.Container.GetService<DataAccess.IDataAccessSetup>();
                 _sqliteConnection = _dataAccessSetup.DatabaseConnection;

@@ -17,6 +17,7 @@ namespace TELTALIA.Coach
         public void Setup()
         {
             Directory.CreateDirectory(_application.TemporaryFolderPath);
+            Directory.CreateDirectory(_application.ScenesFolderPath);
         }
     }
 }

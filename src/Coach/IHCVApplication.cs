@@ -10,6 +10,10 @@ namespace TELTALIA
         /// </summary>
         string TemporaryFolderPath { get; }
         /// <summary>
+        /// Where the scenes' files are: a scene's file is named by the scene's id.
+        /// </summary>
+        string ScenesFolderPath { get; }
+        /// <summary>
         /// The backend's base address, for example "http://127.0.0.1:5080".
         /// </summary>
         string ServerAddress { get; }

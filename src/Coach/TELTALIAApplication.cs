@@ -26,6 +26,14 @@ namespace TELTALIA.Coach
             }
         }
 
+        public string ScenesFolderPath
+        {
+            get
+            {
+                return Path.Combine(Application.persistentDataPath, "Scenes");
+            }
+        }
+
         public string ServerAddress { get; private set; }
 
         public TELTALIAApplication(string applicationVersion, int bundleVersion, bool mobileVersion)

@@ -22,5 +22,15 @@ namespace TELTALIA.DataAccess
                 .Select(x => _articleMapper.ToEntity(x))
                 .FirstOrDefault();
         }
+
+        public void Add(Article article)
+        {
+            _syncService.Insert(_articleMapper.ToQueryable(article));
+        }
+
+        public void Update(Article article)
+        {
+            _syncService.Update(_articleMapper.ToQueryable(article));
+        }
     }
 }

@@ -8,5 +8,7 @@ namespace TELTALIA.DataAccess
         /// The downloaded copy of the article, or null.
         /// </summary>
         Article GetByUid(long uid);
+        void Add(Article article);
+        void Update(Article article);
     }
 }

@@ -21,6 +21,10 @@ namespace TELTALIA.DataAccess
         /// </summary>
         int GetCreatedPackageCount();
         Package GetById(Guid id);
+        /// <summary>
+        /// The package downloaded from the article with this uid, or null; calendar copies are left out.
+        /// </summary>
+        Package GetByUid(long uid);
         void Add(Package package);
         void Update(Package package);
         void Remove(Package package);

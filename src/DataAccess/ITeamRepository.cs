@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using TELTALIA.Models;
 
 namespace TELTALIA.DataAccess
@@ -18,5 +19,9 @@ namespace TELTALIA.DataAccess
         /// The team with its line-up, or null.
         /// </summary>
         Team GetById(Guid id);
+        /// <summary>
+        /// The original teams (not the calendar clones), with their line-ups.
+        /// </summary>
+        IEnumerable<Team> GetAll();
     }
 }

@@ -57,6 +57,14 @@ namespace TELTALIA.DataAccess
                 .FirstOrDefault();
         }
 
+        public Package GetByUid(long uid)
+        {
+            return _syncService.Query<Models.Queryable.Package>("SELECT * FROM Package WHERE uid = @uid AND id NOT IN (SELECT id FROM PackageInCalendar)",
+                new { uid = uid })
+                .Select(x => _packageMapper.ToEntity(x))
+                .FirstOrDefault();
+        }
+
         /// <summary>
         /// The package gets a new id before it is inserted.
         /// </summary>

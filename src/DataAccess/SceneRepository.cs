@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using SqliteExtensions.Synchronization;
 using TELTALIA.Models;
 using TELTALIA.Models.Mappers;
@@ -13,6 +15,20 @@ namespace TELTALIA.DataAccess
         {
             _syncService = syncService;
             _sceneMapper = new SceneMapper();
+        }
+
+        /// <summary>
+        /// The scene keeps its id (a downloaded article's scenes have the backend's ids).
+        /// </summary>
+        public void Add(Scene scene)
+        {
+            _syncService.Insert(_sceneMapper.ToQueryable(scene));
+        }
+
+        public IEnumerable<Scene> GetAll()
+        {
+            return _syncService.Query<Models.Queryable.Scene>("SELECT * FROM Scene ORDER BY rowid")
+                .Select(x => _sceneMapper.ToEntity(x)).ToList();
         }
 
         public void Update(Scene scene)

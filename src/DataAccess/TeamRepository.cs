@@ -95,6 +95,12 @@ namespace TELTALIA.DataAccess
             };
         }
 
+        public IEnumerable<Team> GetAll()
+        {
+            return _syncService.Query<Models.Queryable.Team>("SELECT * FROM Team WHERE id = original_team_id ORDER BY rowid")
+                .Select(x => GetById(new Guid(x.id))).ToList();
+        }
+
         private List<Models.Queryable.Line> queryLines(string teamId)
         {
             return _syncService.Query<Models.Queryable.Line>("SELECT * FROM Line WHERE team_id = @team_id ORDER BY rowid", new { team_id = teamId });

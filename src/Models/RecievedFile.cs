@@ -9,5 +9,6 @@ namespace TELTALIA.Models
     {
         public Guid Id { get; set; }
         public string FileName { get; set; }
+        public RecievedFileType FileType { get; set; }
     }
 }

@@ -25,11 +25,19 @@ namespace CV.MVVM
         void Show(string title, Action<string> onTextEntered);
     }
 
-    /// <summary>Shows the scene editor; handed on to the view models, no caller here.</summary>
-    public interface ICreatorPresenter { }
+    /// <summary>Shows the scene editor.</summary>
+    public interface ICreatorPresenter
+    {
+        /// <summary>Opens the animation in the file for viewing.</summary>
+        void Show(string filePath);
+    }
 
-    /// <summary>Shows a picture; handed on to the view models, no caller here.</summary>
-    public interface IImagePresenter { }
+    /// <summary>Shows a picture or a video.</summary>
+    public interface IImagePresenter
+    {
+        /// <summary>Shows the picture or video in the file.</summary>
+        void Show(string filePath);
+    }
 
     /// <summary>Shows a PDF; handed on to the view models, no caller here.</summary>
     public interface IPdfPresenter { }

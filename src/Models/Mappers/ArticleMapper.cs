@@ -10,5 +10,14 @@ namespace TELTALIA.Models.Mappers
                 LastUpdated = dbArticle.last_updated
             };
         }
+
+        public Queryable.Article ToQueryable(Article article)
+        {
+            return new Queryable.Article
+            {
+                id = article.Uid,
+                last_updated = article.LastUpdated
+            };
+        }
     }
 }

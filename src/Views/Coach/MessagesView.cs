@@ -41,7 +41,7 @@ namespace TELTALIA.Views.Coach
                 "Assets/Manager/Views/Coach/MessagesView.xaml");
         }
 
-        protected override void OnInitialized(object sender, EventArgs args)
+        protected override void OnInitialized(object sender, Noesis.EventArgs args)
         {
             // Resolved without null checks, unlike the view model below, so a missing service
             // locator throws here first.
@@ -85,7 +85,7 @@ namespace TELTALIA.Views.Coach
             navigationEnded();
         }
 
-        private void deleteCommand_CanExecuteChanged(object sender, EventArgs e)
+        private void deleteCommand_CanExecuteChanged(object sender, System.EventArgs e)
         {
             if (_viewModel.DeleteCommand.CanExecute(null))
                 _deleteButton.Visibility = Visibility.Visible;

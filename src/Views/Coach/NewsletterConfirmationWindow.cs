@@ -27,7 +27,7 @@ namespace TELTALIA.Views.Coach
                 "Assets/Manager/Views/Coach/NewsletterConfirmationWindow.xaml");
         }
 
-        protected override void OnInitialized(object sender, EventArgs args)
+        protected override void OnInitialized(object sender, Noesis.EventArgs args)
         {
             _viewModel = ServiceLocator.Instance?.Container?.GetService<NewsletterConfirmationViewModel>();
             DataContext = _viewModel;

@@ -43,7 +43,7 @@ namespace TELTALIA.Views.Coach
                 "Assets/Manager/Views/Coach/PackageBrowserView.xaml");
         }
 
-        public void OnInitialized(object sender, EventArgs args)
+        public void OnInitialized(object sender, Noesis.EventArgs args)
         {
             _userSettings = ServiceLocator.Instance.Container.GetService<IUSerSettings>();
             _viewModel = ServiceLocator.Instance?.Container?.GetService<PackageBrowserViewModel>();

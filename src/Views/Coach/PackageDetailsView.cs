@@ -47,7 +47,7 @@ namespace TELTALIA.Views.Coach
                 "Assets/Manager/Views/Coach/PackageDetailsView.xaml");
         }
 
-        public void OnInitialized(object sender, EventArgs args)
+        public void OnInitialized(object sender, Noesis.EventArgs args)
         {
             _widowContentPresenter =
                 ServiceLocator.Instance.Container.GetService<IWindowContentPresenter>();
@@ -183,7 +183,7 @@ namespace TELTALIA.Views.Coach
             }, 10);
         }
 
-        private void restoreSceneCommand_CanExecuteChanged(object sender, EventArgs args)
+        private void restoreSceneCommand_CanExecuteChanged(object sender, System.EventArgs args)
         {
             // The restore area and the preview overlay show together whenever the restore command
             // is available.

@@ -49,7 +49,26 @@ namespace TELTALIA.Views.Mobile
         }
         public void OnInitialized(object sender, EventArgs args)
         {
+            _forgotPasswordButton = FindName("ForgotPasswordButton") as Noesis.Button;
+            _backButton = FindName("BackButton") as Noesis.Button;
+            _registerButton = FindName("RegisterButton") as Noesis.Button;
+            _backButtonInRegister = FindName("BackButtonInRegister") as Noesis.Button;
+            _loginContainer = FindName("LoginContainer") as FrameworkElement;
+            _resetPasswordContainer = FindName("ResetPasswordContainer") as FrameworkElement;
+            _registerContainer = FindName("RegisterContainer") as FrameworkElement;
+            _passwordInput = FindName("PasswordInput") as PasswordBox;
+            _passwordRegisterInput = FindName("PasswordRegisterInput") as PasswordBox;
+            _passwordConfirmationRegisterInput = FindName("PasswordConfirmationRegisterInput") as PasswordBox;
 
+            _forgotPasswordButton.Click += goToLoginPanel;
+            _registerButton.Click += goToLoginPanelFromRegister;
+            _backButton.Click += goToResetPasswordPanel;
+            _backButtonInRegister.Click += goToRegisterPanel;
+            _passwordInput.PasswordChanged += passwordInput_PasswordChanged;
+            _passwordRegisterInput.PasswordChanged += passwordRegisterInput_PasswordChanged;
+            _passwordConfirmationRegisterInput.PasswordChanged += passwordConfirmationdRegisterInput_PasswordChanged;
+            _viewModel.PropertyChanged += password_PropertyChanged;
+            _viewModel.PropertyChanged += confirmPassword_PropertyChanged;
         }
         /// <summary>
         /// The parameters are ignored; the view model always receives null.

@@ -25,7 +25,7 @@ namespace TELTALIA.Views.Mobile
         
         private ListBox _messageList;
         private Storyboard _connectingAnimation;
-        private MessagesViewModel _viewModel;
+        private ViewModels.Mobile.MessagesViewModel _viewModel;
         private IWindowContentPresenter _widowContentPresenter;
         public MessagesView()
         {
@@ -34,7 +34,7 @@ namespace TELTALIA.Views.Mobile
 
         private void InitializeComponent()
         {
-            _viewModel = ServiceLocator.Instance?.Container?.GetService<MessagesViewModel>();
+            _viewModel = ServiceLocator.Instance?.Container?.GetService<ViewModels.Mobile.MessagesViewModel>();
             DataContext = _viewModel;
 
             Noesis.GUI.LoadComponent(this, @"Assets/Manager/Views/Mobile/MessagesView.xaml");

@@ -1,0 +1,4 @@
+// Named in a using of ViewModels/Mobile/PackageDetailsViewModel.cs; nothing in it is used.
+namespace TELTALIA.Extensions
+{
+}

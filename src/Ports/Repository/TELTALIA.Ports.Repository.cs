@@ -1,0 +1,4 @@
+// Named in a using of Views/Coach/AddPackageToGroupWindow.cs and AddTeamWindow.cs; nothing in it is used.
+namespace TELTALIA.Ports.Repository
+{
+}

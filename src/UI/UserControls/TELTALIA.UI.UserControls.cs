@@ -1,0 +1,4 @@
+// Named in a using of Views/Coach/ArticleBrowserView.cs; nothing in it is used.
+namespace TELTALIA.UI.UserControls
+{
+}

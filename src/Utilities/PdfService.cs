@@ -1,0 +1,13 @@
+namespace TELTALIA.Utilities
+{
+    /// <summary>
+    /// Handed to the file browser and package details view models; nothing here calls a member.
+    /// </summary>
+    public interface IPdfService
+    {
+    }
+
+    public class PdfService : IPdfService
+    {
+    }
+}

@@ -1,0 +1,46 @@
+// Stand-in for NoesisGUI (not the real library): VisualTreeHelper over the stand-in's element tree
+// (generated item containers included; a popup's child is not a visual child). There is no layout,
+// so HitTest does not look for the element under the point: it returns the element it is given.
+using System.Collections.Generic;
+
+namespace Noesis
+{
+    public class HitTestResult
+    {
+        internal HitTestResult(DependencyObject visualHit)
+        {
+            VisualHit = visualHit;
+        }
+
+        public DependencyObject VisualHit { get; }
+    }
+
+    public static class VisualTreeHelper
+    {
+        public static DependencyObject GetParent(DependencyObject reference)
+        {
+            return reference?.ParentObject;
+        }
+
+        public static int GetChildrenCount(DependencyObject reference)
+        {
+            return Children(reference).Count;
+        }
+
+        public static DependencyObject GetChild(DependencyObject reference, int childIndex)
+        {
+            return Children(reference)[childIndex];
+        }
+
+        private static List<UIElement> Children(DependencyObject reference)
+        {
+            return reference is UIElement element && !(reference is Popup) ? element.TreeChildren() : UIElement.ListOf(null);
+        }
+
+        /// <summary>The stand-in has no layout: VisualHit is reference itself, wherever point is.</summary>
+        public static HitTestResult HitTest(Visual reference, Point point)
+        {
+            return new HitTestResult(reference);
+        }
+    }
+}

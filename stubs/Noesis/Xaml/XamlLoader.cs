@@ -1,0 +1,349 @@
+// Stand-in for NoesisGUI (not the real library): the XAML loader behind GUI.LoadComponent and
+// GUI.LoadXaml, over System.Xml: elements by local name (clr-namespace: app types by reflection),
+// property elements, content, x:Name, x:Key resources, attributes converted by property type,
+// {Binding}, {StaticResource}, {x:Null} and item templates. Other namespaces, attached
+// properties, events and unknown attributes are skipped; unknown element types become a Grid.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+
+namespace Noesis
+{
+    /// <summary>An item template read from XAML: its content element, built anew for each item.</summary>
+    public class DataTemplate
+    {
+        internal XElement Root;
+
+        internal string SourcePath;
+
+        /// <summary>A new instance with a name scope of its own; parent is used for lookups while building.</summary>
+        internal UIElement Build(FrameworkElement parent)
+        {
+            var loader = new XamlLoader(SourcePath);
+            var root = Root == null ? null : loader.Create(Root, parent) as FrameworkElement;
+            if (root != null && root.OwnNameScope == null)
+            {
+                root.OwnNameScope = loader.NameScope;
+            }
+            return root;
+        }
+    }
+
+    internal sealed class XamlLoader
+    {
+        private const string PresentationNamespace = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
+        private const string XamlNamespace = "http://schemas.microsoft.com/winfx/2006/xaml";
+
+        private static readonly Dictionary<string, Type> _noesisTypes = typeof(XamlLoader).Assembly.GetTypes()
+            .Where(t => t.IsPublic && t.Namespace == nameof(Noesis) && !t.IsAbstract)
+            .ToDictionary(t => t.Name);
+
+        private readonly string _path;
+
+        /// <summary>The names of one XAML file (or one template instance).</summary>
+        internal readonly Dictionary<string, object> NameScope = new Dictionary<string, object>();
+
+        internal XamlLoader(string path)
+        {
+            _path = path;
+        }
+
+        /// <summary>Builds the file into root, then raises Initialized on root and Loaded on its tree.</summary>
+        internal static void LoadInto(FrameworkElement root, string path)
+        {
+            var loader = new XamlLoader(path);
+            root.OwnNameScope = loader.NameScope;
+            loader.Populate(root, Read(path), root);
+            root.RaiseInitialized();
+            FrameworkElement.RaiseLoadedTree(root, true);
+        }
+
+        internal static object Load(string path)
+        {
+            var xml = Read(path);
+            var className = xml.Attribute(XName.Get("Class", XamlNamespace))?.Value;
+            if (className != null)
+            {
+                // The class loads its own XAML from its constructor.
+                return Activator.CreateInstance(FindType(className) ?? throw new InvalidOperationException($"{path}: x:Class '{className}' not found."));
+            }
+            var root = (FrameworkElement)Activator.CreateInstance(_noesisTypes[xml.Name.LocalName]);
+            LoadInto(root, path);
+            return root;
+        }
+
+        /// <summary>The root element of the file at path, relative to the app's folder.</summary>
+        private static XElement Read(string path)
+        {
+            return XDocument.Load(System.IO.Path.Combine(AppContext.BaseDirectory, path)).Root;
+        }
+
+        /// <summary>
+        /// The object an element stands for, built; null for elements to skip (other namespaces,
+        /// unknown resource types). lookup is the element it will hang under.
+        /// </summary>
+        internal object Create(XElement xml, FrameworkElement lookup, bool asResource = false)
+        {
+            var ns = xml.Name.NamespaceName;
+            var name = xml.Name.LocalName;
+            var isClr = ns.StartsWith("clr-namespace:", StringComparison.Ordinal);
+            if (!isClr && ns != PresentationNamespace && ns.Length > 0)
+            {
+                return null;
+            }
+            var type = isClr ? ResolveClrType(ns, name) : _noesisTypes.GetValueOrDefault(name);
+            if (type == null)
+            {
+                if (asResource)
+                {
+                    return null;
+                }
+                type = typeof(Grid);
+            }
+            if (type == typeof(Storyboard))
+            {
+                return new Storyboard(); // animations are not read
+            }
+            if (type == typeof(DataTemplate))
+            {
+                return new DataTemplate { Root = xml.Elements().FirstOrDefault(), SourcePath = _path };
+            }
+            if (type.IsValueType || type == typeof(string) || type == typeof(Geometry))
+            {
+                return ValueConverter.TryConvert(xml.Value, type, out var value) ? value : null;
+            }
+            var instance = Activator.CreateInstance(type);
+            if (instance is FrameworkElement element)
+            {
+                // It hangs under its future parent while it is built, so resources and names resolve.
+                element.ParentObject = lookup;
+                Populate(element, xml, element);
+                if (!element.IsInitialized)
+                {
+                    element.RaiseInitialized();
+                }
+                if (element.ParentObject == lookup)
+                {
+                    element.ParentObject = null;
+                }
+            }
+            else
+            {
+                Populate(instance, xml, lookup);
+            }
+            return instance;
+        }
+
+        /// <summary>Applies an element's name, resources, attributes and content to target.</summary>
+        private void Populate(object target, XElement xml, FrameworkElement lookup)
+        {
+            var name = xml.Attribute(XName.Get("Name", XamlNamespace))?.Value ?? xml.Attribute("Name")?.Value;
+            if (name != null)
+            {
+                NameScope[name] = target;
+                if (target is FrameworkElement named)
+                {
+                    named.Name = name;
+                }
+            }
+            // Resources first, so that attributes and content can use them.
+            foreach (var child in xml.Elements().Where(child => PropertyName(child) == "Resources"))
+            {
+                FillResources(target as FrameworkElement, child);
+            }
+            foreach (var attribute in xml.Attributes())
+            {
+                var local = attribute.Name.LocalName;
+                if (!attribute.IsNamespaceDeclaration && attribute.Name.NamespaceName.Length == 0 && local != "Name" && !local.Contains('.'))
+                {
+                    ApplyAttribute(target, attribute, lookup);
+                }
+            }
+            var text = "";
+            foreach (var node in xml.Nodes())
+            {
+                if (node is XText textNode)
+                {
+                    text += textNode.Value;
+                }
+                else if (node is XElement child && PropertyName(child) == null)
+                {
+                    AddContent(target, Create(child, lookup));
+                }
+                else if (node is XElement propertyElement && PropertyName(propertyElement) != "Resources")
+                {
+                    ApplyPropertyElement(target, propertyElement, lookup);
+                }
+            }
+            // XAML collapses runs of white space in text content to one space.
+            text = string.Join(" ", text.Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
+            if (text.Length > 0)
+            {
+                AddContent(target, text);
+            }
+        }
+
+        private static void AddContent(object target, object value)
+        {
+            if (value == null)
+            {
+                return;
+            }
+            switch (target)
+            {
+                case Panel panel when value is UIElement child:
+                    panel.Children.Add(child);
+                    break;
+                case ItemsControl itemsControl:
+                    itemsControl.Items.Add(value);
+                    break;
+                case ContentControl contentControl:
+                    contentControl.Content = value;
+                    break;
+                case Decorator decorator:
+                    decorator.Child = value as UIElement;
+                    break;
+                case Popup popup:
+                    popup.Child = value as UIElement;
+                    break;
+                case TextBlock textBlock when value is string text:
+                    textBlock.Text = text;
+                    break;
+            }
+        }
+
+        /// <summary>The keyed entries of &lt;X.Resources&gt; (directly or in one ResourceDictionary) into owner's resources.</summary>
+        private void FillResources(FrameworkElement owner, XElement xml)
+        {
+            var entries = xml.Elements().ToList();
+            if (entries.Count == 1 && entries[0].Name.LocalName == nameof(ResourceDictionary))
+            {
+                entries = entries[0].Elements().ToList();
+            }
+            foreach (var entry in entries)
+            {
+                var key = entry.Attribute(XName.Get("Key", XamlNamespace))?.Value;
+                var value = key == null || owner == null ? null : Create(entry, owner, asResource: true);
+                if (value != null)
+                {
+                    owner.Resources[key] = value;
+                }
+            }
+        }
+
+        /// <summary>&lt;Type.Property&gt;: its elements are added to a collection property, or the first one is set.</summary>
+        private void ApplyPropertyElement(object target, XElement xml, FrameworkElement lookup)
+        {
+            var property = BindingExpression.FindProperty(target.GetType(), PropertyName(xml));
+            if (property == null)
+            {
+                return; // attached or not modelled (Grid.RowDefinitions, Template, Triggers, ...)
+            }
+            var values = xml.Elements().Where(child => PropertyName(child) == null)
+                .Select(child => Create(child, lookup)).Where(value => value != null).ToList();
+            if (property.GetValue(target) is IList list)
+            {
+                values.ForEach(value => list.Add(value));
+            }
+            else if (values.Count > 0)
+            {
+                Set(target, property, values[0]);
+            }
+        }
+
+        private void ApplyAttribute(object target, XAttribute attribute, FrameworkElement lookup)
+        {
+            var property = BindingExpression.FindProperty(target.GetType(), attribute.Name.LocalName);
+            var text = attribute.Value;
+            if (property == null || property.GetSetMethod() == null)
+            {
+                return; // events and attributes the stand-in does not model
+            }
+            if (!text.StartsWith("{", StringComparison.Ordinal) || text.StartsWith("{}", StringComparison.Ordinal))
+            {
+                Set(target, property, text.StartsWith("{}", StringComparison.Ordinal) ? text.Substring(2) : text);
+                return;
+            }
+            // A markup extension: "{Name positional, Key=Value, ...}".
+            var body = text.Trim('{', '}', ' ');
+            var space = body.IndexOf(' ');
+            var extension = space < 0 ? body : body.Substring(0, space);
+            var arguments = space < 0 ? new[] { "" } : body.Substring(space + 1).Split(',');
+            switch (extension)
+            {
+                case "Binding":
+                    // Read by the stand-in's properties only (not by those of app types). Of
+                    // RelativeSource, only the form {RelativeSource AncestorType=TypeName} is read.
+                    var ancestorType = body.Split("AncestorType=");
+                    (target as DependencyObject)?.SetBinding(property.Name, new BindingExpression
+                    {
+                        Path = Argument(arguments, "Path"),
+                        AncestorType = ancestorType.Length < 2 ? null : ancestorType[1].Split('}', ',', ' ')[0].Split(':').Last()
+                    });
+                    break;
+                case "StaticResource":
+                    var key = Argument(arguments, "ResourceKey");
+                    var resource = (target as FrameworkElement ?? lookup)?.FindResource(key);
+                    Set(target, property, resource ?? throw new InvalidOperationException($"{_path}: StaticResource '{key}' not found."));
+                    break;
+                case "x:Null":
+                    Set(target, property, null);
+                    break;
+            }
+        }
+
+        /// <summary>The named argument, else the positional one, else "".</summary>
+        private static string Argument(string[] arguments, string name)
+        {
+            foreach (var argument in arguments)
+            {
+                var pair = argument.Split('=');
+                if (pair.Length == 2 && pair[0].Trim() == name)
+                {
+                    return pair[1].Trim();
+                }
+            }
+            return arguments[0].Contains('=') ? "" : arguments[0].Trim();
+        }
+
+        private static void Set(object target, PropertyInfo property, object value)
+        {
+            if (ValueConverter.TryConvert(value, property.PropertyType, out var converted))
+            {
+                property.SetValue(target, converted);
+            }
+        }
+
+        /// <summary>"Property" for a property element (&lt;Type.Property&gt;), null for any other element.</summary>
+        private static string PropertyName(XElement xml)
+        {
+            var dot = xml.Name.LocalName.IndexOf('.');
+            return dot < 0 ? null : xml.Name.LocalName.Substring(dot + 1);
+        }
+
+        /// <summary>A type of "clr-namespace:X" or "clr-namespace:X;assembly=Y".</summary>
+        private static Type ResolveClrType(string ns, string name)
+        {
+            var parts = ns.Substring("clr-namespace:".Length).Split(';');
+            if (parts.Length > 1 && parts[1].Trim().StartsWith("assembly=", StringComparison.Ordinal))
+            {
+                try
+                {
+                    Assembly.Load(parts[1].Trim().Substring("assembly=".Length)); // makes its types found below
+                }
+                catch (System.IO.IOException)
+                {
+                }
+            }
+            return FindType(parts[0].Trim() + "." + name);
+        }
+
+        private static Type FindType(string fullName)
+        {
+            return AppDomain.CurrentDomain.GetAssemblies().Select(assembly => assembly.GetType(fullName)).FirstOrDefault(type => type != null);
+        }
+    }
+}
