@@ -48,7 +48,9 @@ namespace StandInPlayer
             for (int frame = 1; !closed && frame != frames + 1; frame++)
             {
                 EngineLoop.Frame();
-                var now = Describe(view);
+                var parts = new List<string>();
+                describe(view.Content, parts);
+                var now = string.Join(" ", parts);
                 if (now != shown)
                 {
                     Console.WriteLine("[frame " + frame + "] " + now);
@@ -90,23 +92,16 @@ namespace StandInPlayer
         }
 
         /// <summary>
-        /// Each visible named Border that shows something, with the type shown, and the texts of a
-        /// dialog: "PartialViewContainer=PackagesView DialogContainer=UserControl (Title | Text)".
+        /// Adds each visible named Border that shows a view, with the view's type, and the texts of
+        /// a dialog: "PartialViewContainer=PackagesView DialogContainer=UserControl (Title | Text)".
         /// </summary>
-        public static string Describe(NoesisView view)
-        {
-            var parts = new List<string>();
-            describe(view.Content, parts);
-            return string.Join(" ", parts);
-        }
-
         private static void describe(DependencyObject element, List<string> parts)
         {
             if (element is UIElement ui && ui.Visibility != Visibility.Visible)
             {
                 return;
             }
-            if (element is Border border && !string.IsNullOrEmpty(border.Name) && border.Child != null)
+            if (element is Border border && !string.IsNullOrEmpty(border.Name) && border.Child is ContentControl)
             {
                 var texts = new List<string>();
                 if (border.Name == "DialogContainer")

@@ -67,6 +67,7 @@ namespace TELTALIA.Views.Coach
             // Close and discard use the same handler, so they behave identically.
             _closeButton.Click += requetsNavigation;
             _discardButton.Click += requetsNavigation;
+            _viewModel.PropertyChanged += packages_PropertyChanged;
         }
 
         protected override void OnUnloaded(object sender, RoutedEventArgs args)
@@ -113,8 +114,7 @@ namespace TELTALIA.Views.Coach
                 return;
             }
 
-            // Nothing in this class subscribes the handlers in this region to PropertyChanged or
-            // CollectionChanged.
+            // The collection is replaced, never changed, so CollectionChanged is not subscribed.
             if (_viewModel.Packages != null)
             {
                 if (_viewModel.Packages.Count != 0)
@@ -151,16 +151,16 @@ namespace TELTALIA.Views.Coach
         }
 
         /// <summary>
-        /// This sets the list to Visible and the empty-list text to Hidden, and showList does the
+        /// This sets the list to Visible and the empty-list text to Hidden, and showText does the
         /// reverse.
         /// </summary>
-        private void showText()
+        private void showList()
         {
             _packageList.Visibility = Visibility.Visible;
             _emptyListText.Visibility = Visibility.Hidden;
         }
 
-        private void showList()
+        private void showText()
         {
             _packageList.Visibility = Visibility.Hidden;
             _emptyListText.Visibility = Visibility.Visible;

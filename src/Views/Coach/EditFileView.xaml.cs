@@ -206,13 +206,13 @@ namespace TELTALIA.Views.Coach
                 case Models.SceneType.Animation:
                     if (_viewModel.Preview == null)
                     {
-                        _animationPreviewPlaceholder.Visibility = Noesis.Visibility.Collapsed;
-                        _scenePreview.Visibility = Noesis.Visibility.Visible;
+                        _animationPreviewPlaceholder.Visibility = Noesis.Visibility.Visible;
+                        _scenePreview.Visibility = Noesis.Visibility.Collapsed;
                     }
                     else
                     {
-                        _animationPreviewPlaceholder.Visibility = Noesis.Visibility.Visible;
-                        _scenePreview.Visibility = Noesis.Visibility.Collapsed;
+                        _animationPreviewPlaceholder.Visibility = Noesis.Visibility.Collapsed;
+                        _scenePreview.Visibility = Noesis.Visibility.Visible;
                         updateScenePreview();
                     }
                     break;
@@ -222,12 +222,12 @@ namespace TELTALIA.Views.Coach
                     if (_viewModel.Preview == null)
                     {
                         _importThumbnailButton.Visibility = Noesis.Visibility.Visible;
-                        _scenePreview.Visibility = Noesis.Visibility.Visible;
+                        _scenePreview.Visibility = Noesis.Visibility.Collapsed;
                     }
                     else
                     {
                         _importThumbnailButton.Visibility = Noesis.Visibility.Collapsed;
-                        _scenePreview.Visibility = Noesis.Visibility.Collapsed;
+                        _scenePreview.Visibility = Noesis.Visibility.Visible;
                         updateScenePreview();
                     }
 
@@ -236,11 +236,11 @@ namespace TELTALIA.Views.Coach
                     _animationPreviewPlaceholder.Visibility = Noesis.Visibility.Visible;
                     if (_viewModel.Preview == null)
                     {
-                        _scenePreview.Visibility = Noesis.Visibility.Visible;
+                        _scenePreview.Visibility = Noesis.Visibility.Collapsed;
                     }
                     else
                     {
-                        _scenePreview.Visibility = Noesis.Visibility.Collapsed;
+                        _scenePreview.Visibility = Noesis.Visibility.Visible;
                         updateScenePreview();
                     }
 
@@ -323,8 +323,8 @@ namespace TELTALIA.Views.Coach
                     _importImageFromCameraButton.Visibility = Noesis.Visibility.Collapsed;
                 }
 
-                _importVideoButtonsContainer.Visibility = Noesis.Visibility.Visible;
-                _importPicturesButtonContainer.Visibility = Noesis.Visibility.Collapsed;
+                _importVideoButtonsContainer.Visibility = Noesis.Visibility.Collapsed;
+                _importPicturesButtonContainer.Visibility = Noesis.Visibility.Visible;
                 return;
             }
             
@@ -339,8 +339,8 @@ namespace TELTALIA.Views.Coach
                     _importVideoFromCameraButton.Visibility = Noesis.Visibility.Collapsed;
                 }
 
-                _importVideoButtonsContainer.Visibility = Noesis.Visibility.Collapsed;
-                _importPicturesButtonContainer.Visibility = Noesis.Visibility.Visible;
+                _importVideoButtonsContainer.Visibility = Noesis.Visibility.Visible;
+                _importPicturesButtonContainer.Visibility = Noesis.Visibility.Collapsed;
                 return;
             }
         }

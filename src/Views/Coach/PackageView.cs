@@ -258,8 +258,8 @@ namespace TELTALIA.Views.Coach
 
         /// <summary>
         /// Names listed here are handled inside this view by switching panels. All other names go
-        /// up to the outer navigator. Every local case first makes the sibling panels visible, and
-        /// the chosen branch then collapses its own panel.
+        /// up to the outer navigator. Every local case first collapses the sibling panels, and
+        /// the chosen branch then makes its own panel visible.
         /// </summary>
         private void requestNavigationDelegate(string viewName, params object[] args)
         {
@@ -274,14 +274,14 @@ namespace TELTALIA.Views.Coach
             }
             else
             {
-                _articleBrowserView.Visibility = Visibility.Visible;
-                _recievedPackageBrowserView.Visibility = Visibility.Visible;
-                _detailsView.Visibility = Visibility.Visible;
+                _articleBrowserView.Visibility = Visibility.Collapsed;
+                _recievedPackageBrowserView.Visibility = Visibility.Collapsed;
+                _detailsView.Visibility = Visibility.Collapsed;
 
                 if (viewName.Equals("PackageBrowser"))
                 {
                     _lastListRequest = new Tuple<string, object[]>(viewName, args);
-                    _browserView.Visibility = Visibility.Collapsed;
+                    _browserView.Visibility = Visibility.Visible;
                     _browserView.NavigateTo(requestNavigationDelegate, args);
                     if (_visibility == PackageViewVisibility.Details)
                     {
@@ -295,7 +295,7 @@ namespace TELTALIA.Views.Coach
 
                 if (viewName.Equals("PackageDetails"))
                 {
-                    _detailsView.Visibility = Visibility.Collapsed;
+                    _detailsView.Visibility = Visibility.Visible;
                     _visibility = PackageViewVisibility.Details;
                     _showPackageDetailsAnimation.Begin();
                     // Set after Begin, which is only valid if the Completed event fires later than
@@ -306,9 +306,9 @@ namespace TELTALIA.Views.Coach
                 if (viewName.Equals("ArticleBrowser"))
                 {
                     _lastListRequest = new Tuple<string, object[]>(viewName, args);
-                    _browserView.Visibility = Visibility.Visible;
+                    _browserView.Visibility = Visibility.Collapsed;
                     _articleBrowserView.NavigateTo(requestNavigationDelegate, args);
-                    _articleBrowserView.Visibility = Visibility.Collapsed;
+                    _articleBrowserView.Visibility = Visibility.Visible;
                     if (_visibility == PackageViewVisibility.Details)
                     {
                         _hidePackageDetailsAnimation.Begin();
@@ -321,8 +321,8 @@ namespace TELTALIA.Views.Coach
                 {
                     _lastListRequest = new Tuple<string, object[]>(viewName, args);
                     _recievedPackageBrowserView.NavigateTo(requestNavigationDelegate, args);
-                    _recievedPackageBrowserView.Visibility = Visibility.Collapsed;
-                    _browserView.Visibility = Visibility.Visible;
+                    _recievedPackageBrowserView.Visibility = Visibility.Visible;
+                    _browserView.Visibility = Visibility.Collapsed;
                     if (_visibility == PackageViewVisibility.Details)
                     {
                         _hidePackageDetailsAnimation.Begin();

@@ -58,8 +58,8 @@ namespace TELTALIA.Views.Coach
 
         public void NavigateFrom(Action navigationEnded)
         {
-            // The callback is only stored here and is never invoked in this class.
-            _navigationEnded = navigationEnded;
+            // The view model calls back once it is left.
+            _viewModel.NavigateFrom(navigationEnded);
         }
     }
 }

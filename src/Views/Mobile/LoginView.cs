@@ -139,9 +139,9 @@ namespace TELTALIA.Views.Mobile
         }
         private void password_PropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            // Reacts only to a property named "LoginPassword", then mirrors it into both password
+            // Reacts only to Password, then mirrors it into both password
             // boxes.
-            if (!args.PropertyName.Equals("LoginPassword"))
+            if (!args.PropertyName.Equals(nameof(_viewModel.Password)))
             {
                 return;
             }

@@ -63,10 +63,10 @@ namespace TELTALIA.Views.Mobile
         {
             _requestNavigation = navigateAway;
             _viewModel.NavigateTo(navigateAway, parameters);
-            // Every entry resets to the scene-details container, so a selection left from earlier
-            // is not shown.
-            _sceneDetailsContainer.Visibility = Visibility.Visible;
-            _packageContainer.Visibility = Visibility.Collapsed;
+            // Every entry resets to the package container, so a selection left from earlier is not
+            // shown.
+            _sceneDetailsContainer.Visibility = Visibility.Collapsed;
+            _packageContainer.Visibility = Visibility.Visible;
         }
         public void RequestNavigateFrom(Action requestNavigation)
         {
@@ -94,25 +94,25 @@ namespace TELTALIA.Views.Mobile
             {
                 return;
             }
-            // The container named SceneDetails shows while no scene is selected, and the package
-            // container shows once one is.
+            // The package container shows while no scene is selected, and the container named
+            // SceneDetails shows once one is.
             if (_viewModel.SelectedSceneInPackage == null)
-            {
-                _sceneDetailsContainer.Visibility = Visibility.Visible;
-                _packageContainer.Visibility = Visibility.Collapsed;
-            }
-            else 
             {
                 _sceneDetailsContainer.Visibility = Visibility.Collapsed;
                 _packageContainer.Visibility = Visibility.Visible;
             }
+            else 
+            {
+                _sceneDetailsContainer.Visibility = Visibility.Visible;
+                _packageContainer.Visibility = Visibility.Collapsed;
+            }
         }
         /// <summary>
-        /// Restore and preview overlays are visible only while the restore command cannot execute.
+        /// Restore and preview overlays are visible only while the restore command can execute.
         /// </summary>
         private void restoreSceneCommand_CanExecuteChanged(object sender, System.EventArgs args)
         {
-            if (_viewModel.RestoreSceneCommand.CanExecute(null))
+            if (!_viewModel.RestoreSceneCommand.CanExecute(null))
             {
                 _restoreContainer.Visibility = Visibility.Collapsed;
                 _showPreviewButtonOverlay.Visibility = Visibility.Collapsed;

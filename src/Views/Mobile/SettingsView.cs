@@ -204,8 +204,8 @@ namespace TELTALIA.Views.Mobile
                 return;
             }
 
-            // An empty or null message sets the block to Visible and a non-empty one to Hidden.
-            if (string.IsNullOrEmpty(_viewModel.WarningMessage))
+            // An empty or null message sets the block to Hidden and a non-empty one to Visible.
+            if (!string.IsNullOrEmpty(_viewModel.WarningMessage))
             {
                 _warningMessageTextBlock.Visibility = Visibility.Visible;
             }
