@@ -8,6 +8,7 @@ namespace TELTALIA.Models
     public class Article
     {
         public long Uid { get; set; }
+        public string Name { get; set; }
         public string AppleId { get; set; }
         public string GoogleId { get; set; }
         public bool ProductionReady { get; set; }
