@@ -238,5 +238,23 @@ namespace Client.Tests
             Assert.Same(packageView, named<Border>("PartialViewContainer").Child);
             Assert.Equal("Forecheck 2", get<ISceneRepository>().GetAll().Single(x => x.Id == scene.Id).Name);
         }
+
+        [Fact]
+        public void CoachMainViewOpensTheWindowsNothingElseOpens_AndTheyCloseOnTheirButton()
+        {
+            start(false);
+            logIn("coach@example.com", "coach-password");
+            foreach (var button in new[] { "EditNoteButton", "EditPlayerButton", "EditTeamButton", "NewsletterButton" })
+            {
+                click(named<object>(button));
+                var window = Assert.IsAssignableFrom<FrameworkElement>(named<Border>("WindowContainer").Child);
+                click(window.FindName("CloseButton"));
+                Assert.Null(named<Border>("WindowContainer").Child);
+            }
+            click(named<object>("VideoTutorialsButton"));
+            Assert.IsType<VideoTutorialsView>(named<Border>("PartialViewContainer").Child);
+            click(named<object>("MessagesButton"));
+            Assert.IsType<MessagesView>(named<Border>("PartialViewContainer").Child);
+        }
     }
 }
