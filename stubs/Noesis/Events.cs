@@ -12,42 +12,50 @@ namespace Noesis
     {
         /// <summary>Once set, handlers further along the route are not called.</summary>
         public bool Handled { get; set; }
+
+        /// <summary>The element the event was raised on.</summary>
+        public object Source { get; internal set; }
     }
 
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
 
     public class InputEventArgs : RoutedEventArgs
     {
-        internal Point Position;
+        /// <summary>
+        /// There is no layout: the pointer is over the element the event was raised on, so a
+        /// point inside relativeTo (its centre) when that element is relativeTo or lies under it,
+        /// and a point outside it otherwise.
+        /// </summary>
+        internal Point PositionIn(UIElement relativeTo)
+        {
+            var element = (FrameworkElement)relativeTo;
+            return VisualTreeHelper.IsUnder(Source as DependencyObject, relativeTo)
+                ? new Point(element.ActualWidth / 2, element.ActualHeight / 2)
+                : new Point(-1, -1);
+        }
     }
 
-    public class MouseButtonEventArgs : InputEventArgs
+    public class MouseEventArgs : InputEventArgs
     {
-        public MouseButtonEventArgs(Point position)
-        {
-            Position = position;
-        }
-
-        /// <summary>The position given to the constructor (there is no layout).</summary>
         public Point GetPosition(UIElement relativeTo)
         {
-            return Position;
+            return PositionIn(relativeTo);
         }
+    }
+
+    public delegate void MouseEventHandler(object sender, MouseEventArgs e);
+
+    public class MouseButtonEventArgs : MouseEventArgs
+    {
     }
 
     public delegate void MouseButtonEventHandler(object sender, MouseButtonEventArgs e);
 
     public class TouchEventArgs : InputEventArgs
     {
-        public TouchEventArgs(Point position)
-        {
-            Position = position;
-        }
-
-        /// <summary>The position given to the constructor (there is no layout).</summary>
         public Point GetPosition(UIElement relativeTo)
         {
-            return Position;
+            return PositionIn(relativeTo);
         }
     }
 

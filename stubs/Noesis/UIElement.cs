@@ -1,8 +1,9 @@
 // Stand-in for NoesisGUI (not the real library): Visual, UIElement and FrameworkElement - the
 // element tree with names (FindName over the nearest name scope), resources (FindResource up the
 // tree), inherited DataContext, visibility, sizes without a layout engine (ActualWidth is Width,
-// 0 when unset), and the lifetime and input events, each of which can be raised from outside by a
-// public Raise... method.
+// 100 when unset, 0 when not shown), and the lifetime and input events, each of which can be
+// raised from outside by a public Raise... method; a mouse or touch event raised on an element
+// puts the pointer over it (see InputEventArgs and VisualTreeHelper.HitTest).
 using System;
 using System.Collections.Generic;
 
@@ -52,6 +53,17 @@ namespace Noesis
 
         public event TouchEventHandler TouchUp;
 
+        public event MouseEventHandler PreviewMouseMove;
+
+        public event MouseButtonEventHandler PreviewMouseUp;
+
+        public event TouchEventHandler PreviewTouchMove;
+
+        public event TouchEventHandler PreviewTouchUp;
+
+        /// <summary>The element the latest mouse or touch event was raised on.</summary>
+        internal static UIElement PointerOver;
+
         public event KeyEventHandler KeyDown;
 
         /// <summary>There is no touch capture in the stand-in, so there is nothing to release.</summary>
@@ -77,6 +89,30 @@ namespace Noesis
             Raise(e, false, element => element.TouchUp?.Invoke(element, e));
         }
 
+        /// <summary>The pointer moved over this element: PreviewMouseMove tunnels from the root down to it.</summary>
+        public void RaisePreviewMouseMove(MouseEventArgs e)
+        {
+            Raise(e, true, element => element.PreviewMouseMove?.Invoke(element, e));
+        }
+
+        /// <summary>A mouse release over this element: PreviewMouseUp tunnels from the root down to it.</summary>
+        public void RaisePreviewMouseUp(MouseButtonEventArgs e)
+        {
+            Raise(e, true, element => element.PreviewMouseUp?.Invoke(element, e));
+        }
+
+        /// <summary>A touch moved over this element: PreviewTouchMove tunnels from the root down to it.</summary>
+        public void RaisePreviewTouchMove(TouchEventArgs e)
+        {
+            Raise(e, true, element => element.PreviewTouchMove?.Invoke(element, e));
+        }
+
+        /// <summary>A touch up over this element: PreviewTouchUp tunnels from the root down to it.</summary>
+        public void RaisePreviewTouchUp(TouchEventArgs e)
+        {
+            Raise(e, true, element => element.PreviewTouchUp?.Invoke(element, e));
+        }
+
         /// <summary>A key press on this element: KeyDown bubbles from it up to the root.</summary>
         public void RaiseKeyDown(KeyEventArgs e)
         {
@@ -85,6 +121,11 @@ namespace Noesis
 
         private void Raise(RoutedEventArgs e, bool tunnel, Action<UIElement> invoke)
         {
+            e.Source = this;
+            if (e is MouseEventArgs || e is TouchEventArgs)
+            {
+                PointerOver = this;
+            }
             var route = new List<UIElement>();
             for (DependencyObject current = this; current != null; current = current.ParentObject)
             {
@@ -192,11 +233,11 @@ namespace Noesis
             set { SetValue(nameof(Height), value); }
         }
 
-        /// <summary>There is no layout: the width is Width, or 0 when it is not set.</summary>
-        public float ActualWidth => float.IsNaN(Width) ? 0f : Width;
+        /// <summary>There is no layout: 0 when not shown, else Width, or 100 when it is not set.</summary>
+        public float ActualWidth => !IsVisible ? 0f : float.IsNaN(Width) ? 100f : Width;
 
-        /// <summary>There is no layout: the height is Height, or 0 when it is not set.</summary>
-        public float ActualHeight => float.IsNaN(Height) ? 0f : Height;
+        /// <summary>There is no layout: 0 when not shown, else Height, or 100 when it is not set.</summary>
+        public float ActualHeight => !IsVisible ? 0f : float.IsNaN(Height) ? 100f : Height;
 
         public ResourceDictionary Resources => _resources ?? (_resources = new ResourceDictionary());
 

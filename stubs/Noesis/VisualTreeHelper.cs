@@ -1,6 +1,7 @@
 // Stand-in for NoesisGUI (not the real library): VisualTreeHelper over the stand-in's element tree
 // (generated item containers included; a popup's child is not a visual child). There is no layout,
-// so HitTest does not look for the element under the point: it returns the element it is given.
+// so HitTest does not look for the element under the point: the pointer is over the element the
+// latest mouse or touch event was raised on.
 using System.Collections.Generic;
 
 namespace Noesis
@@ -37,10 +38,23 @@ namespace Noesis
             return reference is UIElement element && !(reference is Popup) ? element.TreeChildren() : UIElement.ListOf(null);
         }
 
-        /// <summary>The stand-in has no layout: VisualHit is reference itself, wherever point is.</summary>
+        /// <summary>VisualHit is the element the pointer is over when it lies under reference, else null.</summary>
         public static HitTestResult HitTest(Visual reference, Point point)
         {
-            return new HitTestResult(reference);
+            return new HitTestResult(IsUnder(UIElement.PointerOver, reference) ? UIElement.PointerOver : null);
+        }
+
+        /// <summary>Whether element is ancestor or lies under it.</summary>
+        internal static bool IsUnder(DependencyObject element, DependencyObject ancestor)
+        {
+            for (DependencyObject current = element; current != null; current = current.ParentObject)
+            {
+                if (current == ancestor)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
     }
 }

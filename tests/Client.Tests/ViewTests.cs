@@ -16,6 +16,8 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 using Mobile = TELTALIA.Views.Mobile;
+using CV.MVVM;
+using NoesisExtensions.Utilities;
 
 namespace Client.Tests
 {
@@ -237,6 +239,32 @@ namespace Client.Tests
             click(named<object>("PackagesButton"));
             Assert.Same(packageView, named<Border>("PartialViewContainer").Child);
             Assert.Equal("Forecheck 2", get<ISceneRepository>().GetAll().Single(x => x.Id == scene.Id).Name);
+        }
+
+        [Fact]
+        public void CoachDropsASceneOnASinglePackageRow_AndADropOutsideTheListAddsNothing()
+        {
+            start(false);
+            logIn("coach@example.com", "coach-password");
+            var packageView = Assert.IsType<PackageView>(named<Border>("PartialViewContainer").Child);
+            var repository = get<IPackageRepository>();
+            var single = new Package { Name = "Monday", Type = PackageType.Single };
+            repository.Add(single);
+            foreach (var (scene, over) in new[] { (new Scene { Id = Guid.NewGuid(), Name = "Forecheck" }, "Monday"), (new Scene { Id = Guid.NewGuid(), Name = "Breakout" }, "PackageButton") })
+            {
+                get<ISceneRepository>().Add(scene);
+                // The host's scene list starts the drag; the pointer then moves and is released over a row or the panel's button.
+                var press = new MouseButtonEventArgs();
+                _view.Content.RaisePreviewMouseDown(press);
+                Singleton<DragDropManager>.Instance.StartDrag(scene, null, null, null, press);
+                frames();
+                var browser = (PackageBrowserView)packageView.FindName("BrowserView");
+                Assert.True(browser.IsVisible);
+                var target = (UIElement)packageView.FindName(over) ?? visible<Button>(browser, x => Equals(x.Content, over));
+                target.RaisePreviewMouseMove(new MouseEventArgs());
+                target.RaisePreviewMouseUp(new MouseButtonEventArgs());
+            }
+            Assert.Equal(new[] { "Forecheck" }, repository.GetAllScenesInPackage(single).Select(x => x.Scene.Name));
         }
 
         [Fact]
