@@ -19,7 +19,7 @@ namespace Noesis
         internal bool TryEvaluate(DependencyObject target, string property, out object value)
         {
             // A DataContext binding reads from the DataContext the element would inherit.
-            value = AncestorType != null ? FindAncestor(target.ParentObject)
+            value = AncestorType != null ? findAncestor(target.ParentObject)
                 : property == nameof(FrameworkElement.DataContext) ? (target.ParentObject as FrameworkElement)?.DataContext
                 : (target as FrameworkElement)?.DataContext;
             var segments = Path == "." ? new string[0] : Path.Split('.', StringSplitOptions.RemoveEmptyEntries);
@@ -54,7 +54,7 @@ namespace Noesis
             return true;
         }
 
-        private DependencyObject FindAncestor(DependencyObject ancestor)
+        private DependencyObject findAncestor(DependencyObject ancestor)
         {
             for (var type = ancestor?.GetType(); type != null; type = type.BaseType)
             {
@@ -63,7 +63,7 @@ namespace Noesis
                     return ancestor;
                 }
             }
-            return ancestor == null ? null : FindAncestor(ancestor.ParentObject);
+            return ancestor == null ? null : findAncestor(ancestor.ParentObject);
         }
 
         /// <summary>The most derived public instance property of that name (hidden ones are skipped).</summary>
@@ -84,7 +84,7 @@ namespace Noesis
     /// <summary>Conversions of bound, written and XAML text values to property types.</summary>
     internal static class ValueConverter
     {
-        /// <summary>Text is read as XAML writes it: numbers ("Auto" is NaN), bool, enums, Thickness, colors, brushes, geometries.</summary>
+        /// <summary>Text is read as XAML writes it: numbers, bool, enums, colors, geometries.</summary>
         internal static bool TryConvert(object value, Type targetType, out object result)
         {
             result = value;
@@ -99,18 +99,12 @@ namespace Noesis
                 return true;
             }
             var text = (value as string)?.Trim();
-            if ((targetType == typeof(float) || targetType == typeof(double)) && string.Equals(text, "Auto", StringComparison.OrdinalIgnoreCase))
-            {
-                text = "NaN";
-            }
             try
             {
                 result = targetType == typeof(string) ? Convert.ToString(value, CultureInfo.InvariantCulture)
                     : text == null ? Convert.ChangeType(value, targetType, CultureInfo.InvariantCulture)
                     : targetType.IsEnum ? Enum.Parse(targetType, text, true)
-                    : targetType == typeof(Thickness) ? Thickness.Parse(text)
                     : targetType == typeof(Color) ? Color.Parse(text)
-                    : targetType.IsAssignableFrom(typeof(SolidColorBrush)) ? new SolidColorBrush(Color.Parse(text))
                     : targetType == typeof(Geometry) ? Geometry.Parse(text)
                     : Convert.ChangeType(text, targetType, CultureInfo.InvariantCulture);
                 return true;

@@ -1,6 +1,6 @@
 // Stand-in for NoesisGUI (not the real library): the controls the views use - Control,
 // ContentControl, UserControl, ContentPresenter, buttons (Click, Command, IsChecked with
-// Checked/Unchecked, radio groups), TextBlock, TextBox, PasswordBox, Label, Image, Path, Popup and
+// Checked, radio groups), TextBlock, TextBox, PasswordBox, Label, Image, Path, Popup and
 // ScrollViewer. User actions are performed from outside through public members (PerformClick,
 // IsChecked, Password, ScrollToVerticalOffset).
 using System.Collections.Generic;
@@ -99,7 +99,7 @@ namespace Noesis
 
     public class ToggleButton : ButtonBase
     {
-        /// <summary>Setting it raises Checked (became true) or Unchecked (became false from true).</summary>
+        /// <summary>Setting it raises Checked when it became true.</summary>
         public bool? IsChecked
         {
             get { return GetValue<bool?>(nameof(IsChecked), false); }
@@ -113,16 +113,10 @@ namespace Noesis
                     OnBecameChecked();
                     Checked?.Invoke(this, new RoutedEventArgs());
                 }
-                else if (now == false && old == true)
-                {
-                    Unchecked?.Invoke(this, new RoutedEventArgs());
-                }
             }
         }
 
         public event RoutedEventHandler Checked;
-
-        public event RoutedEventHandler Unchecked;
 
         internal virtual void OnBecameChecked()
         {
@@ -139,45 +133,24 @@ namespace Noesis
     {
     }
 
-    /// <summary>
-    /// Checking one unchecks the others of its group: the same GroupName under the same root, or,
-    /// without a GroupName, the other radio buttons of the same parent.
-    /// </summary>
+    /// <summary>Checking one unchecks the other radio buttons of the same parent.</summary>
     public class RadioButton : ToggleButton
     {
-        public string GroupName
-        {
-            get { return GetValue<string>(nameof(GroupName), null); }
-            set { SetValue(nameof(GroupName), value); }
-        }
-
         internal override void OnBecameChecked()
         {
-            UIElement root = this;
-            while (root.ParentObject is UIElement parent)
+            foreach (var sibling in (ParentObject as UIElement)?.TreeChildren() ?? ListOf(null))
             {
-                root = parent;
+                if (sibling is RadioButton radio && radio != this && radio.IsChecked == true)
+                {
+                    radio.IsChecked = false;
+                }
             }
-            UncheckOthers(root);
         }
 
         public override void PerformClick()
         {
             IsChecked = true;
             RaiseClickAndCommand();
-        }
-
-        private void UncheckOthers(UIElement element)
-        {
-            if (element is RadioButton radio && radio != this && radio.IsChecked == true && radio.GroupName == GroupName
-                && (!string.IsNullOrEmpty(GroupName) || radio.ParentObject == ParentObject))
-            {
-                radio.IsChecked = false;
-            }
-            foreach (var child in element.TreeChildren())
-            {
-                UncheckOthers(child);
-            }
         }
     }
 

@@ -86,9 +86,6 @@ namespace Noesis
 
     public class SizeChangedEventArgs : RoutedEventArgs
     {
-        internal SizeChangedEventArgs()
-        {
-        }
     }
 
     public delegate void SizeChangedEventHandler(object sender, SizeChangedEventArgs e);

@@ -1,14 +1,12 @@
 // Stand-in for NoesisGUI (not the real library): GUI, the static entry points - loading XAML
-// files shipped under the app's output folder (LoadComponent, LoadXaml) and the software keyboard
-// callback.
+// files shipped under the app's output folder (LoadComponent, LoadXaml); there is no software
+// keyboard, so its callback is never called.
 namespace Noesis
 {
     public delegate void SoftwareKeyboardCallback(UIElement focused, bool open);
 
     public static class GUI
     {
-        private static SoftwareKeyboardCallback _softwareKeyboardCallback;
-
         /// <summary>Builds the XAML file at path (relative to the app's folder) into component, a FrameworkElement.</summary>
         public static void LoadComponent(object component, string path)
         {
@@ -23,13 +21,6 @@ namespace Noesis
 
         public static void SetSoftwareKeyboardCallback(SoftwareKeyboardCallback callback)
         {
-            _softwareKeyboardCallback = callback;
-        }
-
-        /// <summary>Acts as the focus of a text input opening (or closing) the software keyboard.</summary>
-        public static void RaiseSoftwareKeyboard(UIElement focused, bool open)
-        {
-            _softwareKeyboardCallback?.Invoke(focused, open);
         }
     }
 }

@@ -152,13 +152,6 @@ namespace Noesis
         }
     }
 
-    public sealed class ItemCollection : Collection<object>
-    {
-        internal ItemCollection()
-        {
-        }
-    }
-
     public class ItemsControl : Control
     {
         private ScrollViewer _scrollViewer;
@@ -171,18 +164,16 @@ namespace Noesis
             set { SetValue(nameof(ItemsSource), value); }
         }
 
-        public ItemCollection Items { get; } = new ItemCollection();
-
         public DataTemplate ItemTemplate
         {
             get { return GetValue<DataTemplate>(nameof(ItemTemplate), null); }
             set { SetValue(nameof(ItemTemplate), value); }
         }
 
-        /// <summary>The items shown now: ItemsSource when set, else Items.</summary>
+        /// <summary>The items shown now: those of ItemsSource, none when it is not set.</summary>
         internal List<object> CurrentItems()
         {
-            return (ItemsSource ?? Items).Cast<object>().ToList();
+            return (ItemsSource ?? new object[0]).Cast<object>().ToList();
         }
 
         internal override List<UIElement> TreeChildren()
@@ -220,7 +211,7 @@ namespace Noesis
                     }
                     else
                     {
-                        newContainers.Add(item as UIElement ?? CreateContainer(item));
+                        newContainers.Add(createContainer(item));
                     }
                 }
                 containers.ResetTo(newContainers);
@@ -232,7 +223,7 @@ namespace Noesis
             }
         }
 
-        private ContentPresenter CreateContainer(object item)
+        private ContentPresenter createContainer(object item)
         {
             var presenter = new ContentPresenter { Content = item, DataContext = item };
             presenter.ParentObject = this;

@@ -2,7 +2,6 @@
 // tree (Point, Vector, Thickness, Color, Visibility, brushes, Geometry, image sources). Nothing is
 // drawn: these only carry their values.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 
 namespace Noesis
@@ -52,14 +51,6 @@ namespace Noesis
             Left = Top = Right = Bottom = uniformLength;
         }
 
-        public Thickness(float left, float top, float right, float bottom)
-        {
-            Left = left;
-            Top = top;
-            Right = right;
-            Bottom = bottom;
-        }
-
         public float Left { get; }
 
         public float Top { get; }
@@ -67,30 +58,10 @@ namespace Noesis
         public float Right { get; }
 
         public float Bottom { get; }
-
-        /// <summary>"1", "1,2" (horizontal, vertical) or "1,2,3,4"; commas or spaces.</summary>
-        internal static Thickness Parse(string text)
-        {
-            var parts = text.Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            var values = Array.ConvertAll(parts, part => float.Parse(part, CultureInfo.InvariantCulture));
-            return values.Length == 4 ? new Thickness(values[0], values[1], values[2], values[3])
-                : values.Length == 2 ? new Thickness(values[0], values[1], values[0], values[1])
-                : new Thickness(values[0]);
-        }
     }
 
     public struct Color
     {
-        private static readonly Dictionary<string, uint> _named = new Dictionary<string, uint>(StringComparer.OrdinalIgnoreCase)
-        {
-            { "Transparent", 0x00FFFFFF },
-            { "White", 0xFFFFFFFF },
-            { "Black", 0xFF000000 },
-            { "Red", 0xFFFF0000 },
-            { "Green", 0xFF008000 },
-            { "Blue", 0xFF0000FF },
-        };
-
         public byte A { get; private set; }
 
         public byte R { get; private set; }
@@ -102,24 +73,19 @@ namespace Noesis
         /// <summary>Each component 0..255; values outside are clamped.</summary>
         public static Color FromArgb(int a, int r, int g, int b)
         {
-            return new Color { A = Clamp(a), R = Clamp(r), G = Clamp(g), B = Clamp(b) };
+            return new Color { A = clamp(a), R = clamp(r), G = clamp(g), B = clamp(b) };
         }
 
-        private static byte Clamp(int value)
+        private static byte clamp(int value)
         {
             return (byte)Math.Max(0, Math.Min(255, value));
         }
 
-        /// <summary>"#RRGGBB", "#AARRGGBB" or a few color names.</summary>
+        /// <summary>"#RRGGBB".</summary>
         internal static Color Parse(string text)
         {
-            text = text.Trim();
-            if (!_named.TryGetValue(text, out var argb))
-            {
-                var hex = text.StartsWith("#", StringComparison.Ordinal) ? text.Substring(1) : "";
-                argb = uint.Parse(hex.Length == 6 ? "FF" + hex : hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
-            }
-            return FromArgb((int)(argb >> 24), (int)(argb >> 16) & 0xFF, (int)(argb >> 8) & 0xFF, (int)argb & 0xFF);
+            var rgb = int.Parse(text.Trim().TrimStart('#'), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+            return FromArgb(255, rgb >> 16, (rgb >> 8) & 0xFF, rgb & 0xFF);
         }
     }
 

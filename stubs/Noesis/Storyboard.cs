@@ -1,6 +1,6 @@
 // Stand-in for NoesisGUI (not the real library): Storyboard. Nothing is animated; Begin raises
 // Completed on a later frame of the stand-in Unity frame loop (never inside Begin), from a
-// coroutine of a hidden component. Pause and Stop cancel a pending Completed.
+// coroutine of a hidden component. Pause cancels a pending Completed.
 using System.Collections;
 
 namespace Noesis
@@ -9,7 +9,7 @@ namespace Noesis
     {
         private static UnityEngine.MonoBehaviour _clock;
 
-        /// <summary>Counts Begin, Pause and Stop calls: a run completes only if none came after it.</summary>
+        /// <summary>Counts Begin and Pause calls: a run completes only if none came after it.</summary>
         private int _run;
 
         public event EventHandler Completed;
@@ -20,7 +20,7 @@ namespace Noesis
             {
                 _clock = new UnityEngine.GameObject("Noesis storyboard clock").AddComponent<UnityEngine.MonoBehaviour>();
             }
-            _clock.StartCoroutine(CompleteLater(++_run));
+            _clock.StartCoroutine(completeLater(++_run));
         }
 
         public void Pause()
@@ -28,12 +28,7 @@ namespace Noesis
             _run++;
         }
 
-        public void Stop()
-        {
-            _run++;
-        }
-
-        private IEnumerator CompleteLater(int run)
+        private IEnumerator completeLater(int run)
         {
             yield return null;
             if (run == _run)

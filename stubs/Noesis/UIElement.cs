@@ -2,7 +2,7 @@
 // element tree with names (FindName over the nearest name scope), resources (FindResource up the
 // tree), inherited DataContext, visibility, sizes without a layout engine (ActualWidth is Width,
 // 100 when unset, 0 when not shown), and the lifetime and input events, each of which can be
-// raised from outside by a public Raise... method; a mouse or touch event raised on an element
+// raised from outside by a public Raise... method (the lifetime events by the tree itself); a mouse or touch event raised on an element
 // puts the pointer over it (see InputEventArgs and VisualTreeHelper.HitTest).
 using System;
 using System.Collections.Generic;
@@ -74,52 +74,46 @@ namespace Noesis
         /// <summary>A mouse press on this element: PreviewMouseDown tunnels from the root down to it.</summary>
         public void RaisePreviewMouseDown(MouseButtonEventArgs e)
         {
-            Raise(e, true, element => element.PreviewMouseDown?.Invoke(element, e));
+            raise(e, true, element => element.PreviewMouseDown?.Invoke(element, e));
         }
 
         /// <summary>A touch down on this element: PreviewTouchDown tunnels from the root down to it.</summary>
         public void RaisePreviewTouchDown(TouchEventArgs e)
         {
-            Raise(e, true, element => element.PreviewTouchDown?.Invoke(element, e));
-        }
-
-        /// <summary>A touch up on this element: TouchUp bubbles from it up to the root.</summary>
-        public void RaiseTouchUp(TouchEventArgs e)
-        {
-            Raise(e, false, element => element.TouchUp?.Invoke(element, e));
+            raise(e, true, element => element.PreviewTouchDown?.Invoke(element, e));
         }
 
         /// <summary>The pointer moved over this element: PreviewMouseMove tunnels from the root down to it.</summary>
         public void RaisePreviewMouseMove(MouseEventArgs e)
         {
-            Raise(e, true, element => element.PreviewMouseMove?.Invoke(element, e));
+            raise(e, true, element => element.PreviewMouseMove?.Invoke(element, e));
         }
 
         /// <summary>A mouse release over this element: PreviewMouseUp tunnels from the root down to it.</summary>
         public void RaisePreviewMouseUp(MouseButtonEventArgs e)
         {
-            Raise(e, true, element => element.PreviewMouseUp?.Invoke(element, e));
+            raise(e, true, element => element.PreviewMouseUp?.Invoke(element, e));
         }
 
         /// <summary>A touch moved over this element: PreviewTouchMove tunnels from the root down to it.</summary>
         public void RaisePreviewTouchMove(TouchEventArgs e)
         {
-            Raise(e, true, element => element.PreviewTouchMove?.Invoke(element, e));
+            raise(e, true, element => element.PreviewTouchMove?.Invoke(element, e));
         }
 
         /// <summary>A touch up over this element: PreviewTouchUp tunnels from the root down to it.</summary>
         public void RaisePreviewTouchUp(TouchEventArgs e)
         {
-            Raise(e, true, element => element.PreviewTouchUp?.Invoke(element, e));
+            raise(e, true, element => element.PreviewTouchUp?.Invoke(element, e));
         }
 
         /// <summary>A key press on this element: KeyDown bubbles from it up to the root.</summary>
         public void RaiseKeyDown(KeyEventArgs e)
         {
-            Raise(e, false, element => element.KeyDown?.Invoke(element, e));
+            raise(e, false, element => element.KeyDown?.Invoke(element, e));
         }
 
-        private void Raise(RoutedEventArgs e, bool tunnel, Action<UIElement> invoke)
+        private void raise(RoutedEventArgs e, bool tunnel, Action<UIElement> invoke)
         {
             e.Source = this;
             if (e is MouseEventArgs || e is TouchEventArgs)
@@ -199,8 +193,6 @@ namespace Noesis
             set { SetValue(nameof(Name), value); }
         }
 
-        public DependencyObject Parent => ParentObject;
-
         /// <summary>This element's own DataContext, or else the one of its parent.</summary>
         public object DataContext
         {
@@ -279,30 +271,24 @@ namespace Noesis
         }
 
         /// <summary>Raises Initialized (the XAML loader does it once for every element it builds).</summary>
-        public void RaiseInitialized()
+        internal void RaiseInitialized()
         {
             IsInitialized = true;
             Initialized?.Invoke(this, new EventArgs());
         }
 
         /// <summary>Raises Loaded on this element (the tree raises it on loading and on attaching).</summary>
-        public void RaiseLoaded()
+        internal void RaiseLoaded()
         {
             IsLoaded = true;
             Loaded?.Invoke(this, new RoutedEventArgs());
         }
 
         /// <summary>Raises Unloaded on this element (the tree raises it when the element is taken out).</summary>
-        public void RaiseUnloaded()
+        internal void RaiseUnloaded()
         {
             IsLoaded = false;
             Unloaded?.Invoke(this, new RoutedEventArgs());
-        }
-
-        /// <summary>Raises SizeChanged (there is no layout to do it).</summary>
-        public void RaiseSizeChanged()
-        {
-            SizeChanged?.Invoke(this, new SizeChangedEventArgs());
         }
 
         /// <summary>Raises Loaded (or Unloaded), parents first, on every element of the subtree not in that state yet.</summary>

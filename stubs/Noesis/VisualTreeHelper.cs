@@ -25,15 +25,15 @@ namespace Noesis
 
         public static int GetChildrenCount(DependencyObject reference)
         {
-            return Children(reference).Count;
+            return children(reference).Count;
         }
 
         public static DependencyObject GetChild(DependencyObject reference, int childIndex)
         {
-            return Children(reference)[childIndex];
+            return children(reference)[childIndex];
         }
 
-        private static List<UIElement> Children(DependencyObject reference)
+        private static List<UIElement> children(DependencyObject reference)
         {
             return reference is UIElement element && !(reference is Popup) ? element.TreeChildren() : UIElement.ListOf(null);
         }

@@ -1,7 +1,7 @@
 // Stand-in for NoesisGUI (not the real library): the XAML loader behind GUI.LoadComponent and
 // GUI.LoadXaml, over System.Xml: elements by local name (clr-namespace: app types by reflection),
 // property elements, content, x:Name, x:Key resources, attributes converted by property type,
-// {Binding}, {StaticResource}, {x:Null} and item templates. Other namespaces, attached
+// {Binding} and item templates. Other namespaces, attached
 // properties, events and unknown attributes are skipped; unknown element types become a Grid.
 using System;
 using System.Collections;
@@ -34,8 +34,8 @@ namespace Noesis
 
     internal sealed class XamlLoader
     {
-        private const string PresentationNamespace = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
-        private const string XamlNamespace = "http://schemas.microsoft.com/winfx/2006/xaml";
+        private const string _presentationNamespace = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
+        private const string _xamlNamespace = "http://schemas.microsoft.com/winfx/2006/xaml";
 
         private static readonly Dictionary<string, Type> _noesisTypes = typeof(XamlLoader).Assembly.GetTypes()
             .Where(t => t.IsPublic && t.Namespace == nameof(Noesis) && !t.IsAbstract)
@@ -56,19 +56,19 @@ namespace Noesis
         {
             var loader = new XamlLoader(path);
             root.OwnNameScope = loader.NameScope;
-            loader.Populate(root, Read(path), root);
+            loader.populate(root, read(path), root);
             root.RaiseInitialized();
             FrameworkElement.RaiseLoadedTree(root, true);
         }
 
         internal static object Load(string path)
         {
-            var xml = Read(path);
-            var className = xml.Attribute(XName.Get("Class", XamlNamespace))?.Value;
+            var xml = read(path);
+            var className = xml.Attribute(XName.Get("Class", _xamlNamespace))?.Value;
             if (className != null)
             {
                 // The class loads its own XAML from its constructor.
-                return Activator.CreateInstance(FindType(className) ?? throw new InvalidOperationException($"{path}: x:Class '{className}' not found."));
+                return Activator.CreateInstance(findType(className) ?? throw new InvalidOperationException($"{path}: x:Class '{className}' not found."));
             }
             var root = (FrameworkElement)Activator.CreateInstance(_noesisTypes[xml.Name.LocalName]);
             LoadInto(root, path);
@@ -76,7 +76,7 @@ namespace Noesis
         }
 
         /// <summary>The root element of the file at path, relative to the app's folder.</summary>
-        private static XElement Read(string path)
+        private static XElement read(string path)
         {
             return XDocument.Load(System.IO.Path.Combine(AppContext.BaseDirectory, path)).Root;
         }
@@ -90,11 +90,11 @@ namespace Noesis
             var ns = xml.Name.NamespaceName;
             var name = xml.Name.LocalName;
             var isClr = ns.StartsWith("clr-namespace:", StringComparison.Ordinal);
-            if (!isClr && ns != PresentationNamespace && ns.Length > 0)
+            if (!isClr && ns != _presentationNamespace && ns.Length > 0)
             {
                 return null;
             }
-            var type = isClr ? ResolveClrType(ns, name) : _noesisTypes.GetValueOrDefault(name);
+            var type = isClr ? resolveClrType(ns, name) : _noesisTypes.GetValueOrDefault(name);
             if (type == null)
             {
                 if (asResource)
@@ -120,7 +120,7 @@ namespace Noesis
             {
                 // It hangs under its future parent while it is built, so resources and names resolve.
                 element.ParentObject = lookup;
-                Populate(element, xml, element);
+                populate(element, xml, element);
                 if (!element.IsInitialized)
                 {
                     element.RaiseInitialized();
@@ -132,15 +132,15 @@ namespace Noesis
             }
             else
             {
-                Populate(instance, xml, lookup);
+                populate(instance, xml, lookup);
             }
             return instance;
         }
 
         /// <summary>Applies an element's name, resources, attributes and content to target.</summary>
-        private void Populate(object target, XElement xml, FrameworkElement lookup)
+        private void populate(object target, XElement xml, FrameworkElement lookup)
         {
-            var name = xml.Attribute(XName.Get("Name", XamlNamespace))?.Value ?? xml.Attribute("Name")?.Value;
+            var name = xml.Attribute(XName.Get("Name", _xamlNamespace))?.Value ?? xml.Attribute("Name")?.Value;
             if (name != null)
             {
                 NameScope[name] = target;
@@ -150,16 +150,16 @@ namespace Noesis
                 }
             }
             // Resources first, so that attributes and content can use them.
-            foreach (var child in xml.Elements().Where(child => PropertyName(child) == "Resources"))
+            foreach (var child in xml.Elements().Where(child => propertyName(child) == "Resources"))
             {
-                FillResources(target as FrameworkElement, child);
+                fillResources(target as FrameworkElement, child);
             }
             foreach (var attribute in xml.Attributes())
             {
                 var local = attribute.Name.LocalName;
                 if (!attribute.IsNamespaceDeclaration && attribute.Name.NamespaceName.Length == 0 && local != "Name" && !local.Contains('.'))
                 {
-                    ApplyAttribute(target, attribute, lookup);
+                    applyAttribute(target, attribute, lookup);
                 }
             }
             var text = "";
@@ -169,24 +169,24 @@ namespace Noesis
                 {
                     text += textNode.Value;
                 }
-                else if (node is XElement child && PropertyName(child) == null)
+                else if (node is XElement child && propertyName(child) == null)
                 {
-                    AddContent(target, Create(child, lookup));
+                    addContent(target, Create(child, lookup));
                 }
-                else if (node is XElement propertyElement && PropertyName(propertyElement) != "Resources")
+                else if (node is XElement propertyElement && propertyName(propertyElement) != "Resources")
                 {
-                    ApplyPropertyElement(target, propertyElement, lookup);
+                    applyPropertyElement(target, propertyElement, lookup);
                 }
             }
             // XAML collapses runs of white space in text content to one space.
             text = string.Join(" ", text.Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
             if (text.Length > 0)
             {
-                AddContent(target, text);
+                addContent(target, text);
             }
         }
 
-        private static void AddContent(object target, object value)
+        private static void addContent(object target, object value)
         {
             if (value == null)
             {
@@ -196,9 +196,6 @@ namespace Noesis
             {
                 case Panel panel when value is UIElement child:
                     panel.Children.Add(child);
-                    break;
-                case ItemsControl itemsControl:
-                    itemsControl.Items.Add(value);
                     break;
                 case ContentControl contentControl:
                     contentControl.Content = value;
@@ -216,7 +213,7 @@ namespace Noesis
         }
 
         /// <summary>The keyed entries of &lt;X.Resources&gt; (directly or in one ResourceDictionary) into owner's resources.</summary>
-        private void FillResources(FrameworkElement owner, XElement xml)
+        private void fillResources(FrameworkElement owner, XElement xml)
         {
             var entries = xml.Elements().ToList();
             if (entries.Count == 1 && entries[0].Name.LocalName == nameof(ResourceDictionary))
@@ -225,7 +222,7 @@ namespace Noesis
             }
             foreach (var entry in entries)
             {
-                var key = entry.Attribute(XName.Get("Key", XamlNamespace))?.Value;
+                var key = entry.Attribute(XName.Get("Key", _xamlNamespace))?.Value;
                 var value = key == null || owner == null ? null : Create(entry, owner, asResource: true);
                 if (value != null)
                 {
@@ -235,14 +232,14 @@ namespace Noesis
         }
 
         /// <summary>&lt;Type.Property&gt;: its elements are added to a collection property, or the first one is set.</summary>
-        private void ApplyPropertyElement(object target, XElement xml, FrameworkElement lookup)
+        private void applyPropertyElement(object target, XElement xml, FrameworkElement lookup)
         {
-            var property = BindingExpression.FindProperty(target.GetType(), PropertyName(xml));
+            var property = BindingExpression.FindProperty(target.GetType(), propertyName(xml));
             if (property == null)
             {
                 return; // attached or not modelled (Grid.RowDefinitions, Template, Triggers, ...)
             }
-            var values = xml.Elements().Where(child => PropertyName(child) == null)
+            var values = xml.Elements().Where(child => propertyName(child) == null)
                 .Select(child => Create(child, lookup)).Where(value => value != null).ToList();
             if (property.GetValue(target) is IList list)
             {
@@ -250,11 +247,11 @@ namespace Noesis
             }
             else if (values.Count > 0)
             {
-                Set(target, property, values[0]);
+                set(target, property, values[0]);
             }
         }
 
-        private void ApplyAttribute(object target, XAttribute attribute, FrameworkElement lookup)
+        private void applyAttribute(object target, XAttribute attribute, FrameworkElement lookup)
         {
             var property = BindingExpression.FindProperty(target.GetType(), attribute.Name.LocalName);
             var text = attribute.Value;
@@ -264,7 +261,7 @@ namespace Noesis
             }
             if (!text.StartsWith("{", StringComparison.Ordinal) || text.StartsWith("{}", StringComparison.Ordinal))
             {
-                Set(target, property, text.StartsWith("{}", StringComparison.Ordinal) ? text.Substring(2) : text);
+                set(target, property, text.StartsWith("{}", StringComparison.Ordinal) ? text.Substring(2) : text);
                 return;
             }
             // A markup extension: "{Name positional, Key=Value, ...}".
@@ -272,35 +269,25 @@ namespace Noesis
             var space = body.IndexOf(' ');
             var extension = space < 0 ? body : body.Substring(0, space);
             var arguments = space < 0 ? new[] { "" } : body.Substring(space + 1).Split(',');
-            switch (extension)
+            if (extension == "Binding")
             {
-                case "Binding":
-                    // Read by the stand-in's properties only (not by those of app types). Of
-                    // RelativeSource, only the form {RelativeSource AncestorType=TypeName} is read.
-                    var ancestorType = body.Split("AncestorType=");
-                    (target as DependencyObject)?.SetBinding(property.Name, new BindingExpression
-                    {
-                        Path = Argument(arguments, "Path"),
-                        AncestorType = ancestorType.Length < 2 ? null : ancestorType[1].Split('}', ',', ' ')[0].Split(':').Last()
-                    });
-                    break;
-                case "StaticResource":
-                    var key = Argument(arguments, "ResourceKey");
-                    var resource = (target as FrameworkElement ?? lookup)?.FindResource(key);
-                    Set(target, property, resource ?? throw new InvalidOperationException($"{_path}: StaticResource '{key}' not found."));
-                    break;
-                case "x:Null":
-                    Set(target, property, null);
-                    break;
+                // Read by the stand-in's properties only (not by those of app types). Of
+                // RelativeSource, only the form {RelativeSource AncestorType=TypeName} is read.
+                var ancestorType = body.Split("AncestorType=");
+                (target as DependencyObject)?.SetBinding(property.Name, new BindingExpression
+                {
+                    Path = argument(arguments, "Path"),
+                    AncestorType = ancestorType.Length < 2 ? null : ancestorType[1].Split('}', ',', ' ')[0].Split(':').Last()
+                });
             }
         }
 
         /// <summary>The named argument, else the positional one, else "".</summary>
-        private static string Argument(string[] arguments, string name)
+        private static string argument(string[] arguments, string name)
         {
-            foreach (var argument in arguments)
+            foreach (var namedArgument in arguments)
             {
-                var pair = argument.Split('=');
+                var pair = namedArgument.Split('=');
                 if (pair.Length == 2 && pair[0].Trim() == name)
                 {
                     return pair[1].Trim();
@@ -309,7 +296,7 @@ namespace Noesis
             return arguments[0].Contains('=') ? "" : arguments[0].Trim();
         }
 
-        private static void Set(object target, PropertyInfo property, object value)
+        private static void set(object target, PropertyInfo property, object value)
         {
             if (ValueConverter.TryConvert(value, property.PropertyType, out var converted))
             {
@@ -318,14 +305,14 @@ namespace Noesis
         }
 
         /// <summary>"Property" for a property element (&lt;Type.Property&gt;), null for any other element.</summary>
-        private static string PropertyName(XElement xml)
+        private static string propertyName(XElement xml)
         {
             var dot = xml.Name.LocalName.IndexOf('.');
             return dot < 0 ? null : xml.Name.LocalName.Substring(dot + 1);
         }
 
         /// <summary>A type of "clr-namespace:X" or "clr-namespace:X;assembly=Y".</summary>
-        private static Type ResolveClrType(string ns, string name)
+        private static Type resolveClrType(string ns, string name)
         {
             var parts = ns.Substring("clr-namespace:".Length).Split(';');
             if (parts.Length > 1 && parts[1].Trim().StartsWith("assembly=", StringComparison.Ordinal))
@@ -338,10 +325,10 @@ namespace Noesis
                 {
                 }
             }
-            return FindType(parts[0].Trim() + "." + name);
+            return findType(parts[0].Trim() + "." + name);
         }
 
-        private static Type FindType(string fullName)
+        private static Type findType(string fullName)
         {
             return AppDomain.CurrentDomain.GetAssemblies().Select(assembly => assembly.GetType(fullName)).FirstOrDefault(type => type != null);
         }
