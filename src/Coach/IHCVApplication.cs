@@ -17,5 +17,9 @@ namespace TELTALIA
         /// The backend's base address, for example "http://127.0.0.1:5080".
         /// </summary>
         string ServerAddress { get; }
+        /// <summary>
+        /// The edition: true for the mobile one, false for the coach desktop one.
+        /// </summary>
+        bool MobileVersion { get; }
     }
 }

@@ -36,6 +36,14 @@ namespace TELTALIA.Coach
 
         public string ServerAddress { get; private set; }
 
+        public bool MobileVersion
+        {
+            get
+            {
+                return _mobileVersion;
+            }
+        }
+
         public TELTALIAApplication(string applicationVersion, int bundleVersion, bool mobileVersion)
         {
             _applicationVersion = applicationVersion;

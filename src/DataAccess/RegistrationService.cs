@@ -20,13 +20,13 @@ namespace TELTALIA.DataAccess
         }
 
         /// <summary>
-        /// Gives the account's data when e-mail and password are right. The backend needs only the
-        /// credentials; the session, platform and edition are not sent.
+        /// Gives the account's data when e-mail and password are right; the backend refuses a player's
+        /// account to the coach edition (isCoach). The session and platform are not sent.
         /// </summary>
         public void VerifyCredentials(string email, string password, string sessionId, RuntimePlatform platform, bool isCoach,
             Action<AccountData> onSuccess, Action<(int Code, string Message)> onFail)
         {
-            ServerRequest.Create(_application, "/accounts/verify", HTTPMethods.Post, new { Email = email, Password = password },
+            ServerRequest.Create(_application, "/accounts/verify", HTTPMethods.Post, new { Email = email, Password = password, IsCoach = isCoach },
                 response => onSuccess(JsonConvert.DeserializeObject<AccountData>(response.DataAsText)),
                 (code, message) => onFail((code, message))).Send();
         }

@@ -156,15 +156,20 @@ namespace StandInServer
             }));
         }
 
-        /// <summary>The sign-in stand-in: accounts of accounts.json; none is given a licence.</summary>
+        /// <summary>
+        /// The sign-in stand-in: accounts of accounts.json; none is given a licence (a coach's expiry
+        /// date is in the past). A missing or empty password, or a player's account asked for by the
+        /// coach edition (IsCoach), is refused like a wrong password.
+        /// </summary>
         private static void mapAccounts(WebApplication app, DataStore store)
         {
             app.MapPost("/accounts/verify", (Credentials credentials) => store.Locked(() =>
             {
-                var account = store.FindAccount(credentials.Email, credentials.Password);
-                return account == null ? Results.Unauthorized() : Results.Ok(account.Data());
+                var account = string.IsNullOrEmpty(credentials.Password) ? null : store.FindAccount(credentials.Email, credentials.Password);
+                return account == null || (credentials.IsCoach && account.UserRight == "Player") ? Results.Unauthorized() : Results.Ok(account.Data());
             }));
-            // A coach account starts without a licence (no expiry date), a player account as a player.
+            // The coach edition (IsCoach) registers a coach account, whose licence expires as it
+            // starts; the mobile edition a player account.
             app.MapPost("/accounts", (Credentials credentials) => store.Locked(() =>
             {
                 if (string.IsNullOrEmpty(credentials.Email) || string.IsNullOrEmpty(credentials.Password)) return Results.BadRequest();
@@ -176,7 +181,8 @@ namespace StandInServer
                     Email = credentials.Email,
                     Password = credentials.Password,
                     UserRight = credentials.IsCoach ? "ExpiredCoach" : "Player",
-                    ApplicationType = credentials.IsCoach ? "Coach" : "Player"
+                    ApplicationType = credentials.IsCoach ? "Coach" : "Player",
+                    ExpirationDate = credentials.IsCoach ? DateTime.Now : (DateTime?)null
                 };
                 accounts.Add(account);
                 store.Write("accounts.json", accounts);

@@ -50,6 +50,7 @@ namespace Client.Tests
         public string TemporaryFolderPath { get; set; }
         public string ScenesFolderPath { get; set; }
         public string ServerAddress { get; set; }
+        public bool MobileVersion { get; set; }
     }
 
     [Collection("UnityEngine stand-in")]

@@ -183,10 +183,15 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void APackageIsCreatedInAGroupByACoach_AndAnExpiredCoachAtTheLimitIsSentToTheLicenceWindow()
+        public void APackageIsCreatedInAGroupByACoachRegisteredInTheCoachEdition_WhoAtTheLimitIsSentToTheLicenceWindow_WhereBuyOpensThePricingPage()
         {
-            using (var app = coach())
+            using (var app = new AppContainer(_server.Address))
             {
+                var login = app.Get<LoginViewModel>();
+                login.NavigateTo(app.Navigate, null);
+                login.Email = "new-coach@example.com";
+                login.Password = login.ConfirmPassword = "new-password";
+                login.RegisterCommand.Execute(null);
                 var group = app.AddPackage("Week", PackageType.Group);
                 var groupView = app.Get<PackageGroupViewModel>();
                 groupView.NavigateTo(app.Navigate, group);
@@ -195,15 +200,20 @@ namespace Client.Tests
                 Assert.Equal("Drills", groupView.Packages.Single().Package.Name);
                 Assert.Equal("Drills", app.Get<IPackageRepository>().GetPackagesInGroup(group).Single().Name);
 
-                app.Get<UserSettings>().UserRight = UserRight.ExpiredCoach;
                 app.AddPackage("Two", PackageType.Single);
                 app.AddPackage("Three", PackageType.Single);
                 var dialogs = app.Dialogs.Shown.Count;
                 groupView.CreatePackageCommand.Execute(null);
-                Assert.Equal("PurchuaseCoachLicenseWindow", app.Navigation.Single());
+                Assert.Equal("PurchuaseCoachLicenseWindow", app.Navigation.Last());
                 Assert.Equal(app.Get<Localizator>().GetTranslationByKey("Sales_Screen_Exceeded_Number_Of_Allowed_Packages"), app.LastArgs[0]);
-                Assert.Equal(dialogs, app.Dialogs.Shown.Count);
                 Assert.Equal(3, app.Get<IPackageRepository>().GetCreatedPackageCount());
+
+                var licence = app.Get<PurchuaseCoachLicenseViewModel>();
+                licence.NavigateTo(app.Navigate, app.LastArgs);
+                licence.GoToLearnMorePageCommand.Execute(null);
+                licence.BuyCommand.Execute(null);
+                Assert.Equal("https://vendor.example/pricing/", EngineLoop.OpenedUrls.Last());
+                Assert.Equal(dialogs, app.Dialogs.Shown.Count);
             }
         }
 
@@ -328,6 +338,7 @@ namespace Client.Tests
         {
             using (var app = new AppContainer(_server.Address))
             {
+                ((TestApplication)app.Get<IHCVApplication>()).MobileVersion = true;
                 var main = app.Get<MainViewModel>();
                 main.NavigateTo(app.Navigate);
                 Assert.Equal("LoginView", app.Navigation.Single());

@@ -99,13 +99,13 @@ namespace Client.Tests
 
         private static bool isVisible(object element) => ((UIElement)element).IsVisible;
 
-        private Mobile.LoginView logIn(string email, string password)
+        private Mobile.LoginView logIn(string email, string password, bool signsIn = true)
         {
             var login = Assert.IsType<Mobile.LoginView>(named<Border>("ModalContainer").Child);
             visible<TextBox>((DependencyObject)login.FindName("LoginContainer"), x => true).Text = email;
             ((PasswordBox)login.FindName("PasswordInput")).Password = password;
             click(login, "Log in");
-            Assert.Null(named<Border>("ModalContainer").Child);
+            Assert.Equal(signsIn, named<Border>("ModalContainer").Child == null);
             return login;
         }
 
@@ -240,9 +240,12 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void CoachMainViewOpensTheWindowsNothingElseOpens_AndTheyCloseOnTheirButton()
+        public void CoachRefusesAnEmptyPasswordAndAPlayer_AndItsMainViewOpensTheWindowsNothingElseOpens_AndTheyCloseOnTheirButton()
         {
             start(false);
+            logIn("coach@example.com", "", false);
+            Assert.Contains(tree(named<Border>("DialogContainer")).OfType<TextBlock>(), x => x.Text == "Login failed");
+            logIn("player@example.com", "player-password", false);
             logIn("coach@example.com", "coach-password");
             foreach (var button in new[] { "EditNoteButton", "EditPlayerButton", "EditTeamButton", "NewsletterButton" })
             {

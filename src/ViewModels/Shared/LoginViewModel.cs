@@ -21,6 +21,7 @@ namespace TELTALIA.ViewModels.Shared
         private ConfigurationService _configurationService;
         private IWarningDialogPresenter _warningDialog;
         private Localizator _localizator;
+        private IHCVApplication _application;
         private string _email;
         private string _password;
         private string _confirmPassword;
@@ -74,7 +75,8 @@ namespace TELTALIA.ViewModels.Shared
             IDataAccessSetup dataAccessSetup,
             ConfigurationService configurationService,
             IWarningDialogPresenter warningDialog,
-            Localizator localizator)
+            Localizator localizator,
+            IHCVApplication application)
         {
             _registrationService = registrationService;
             _userSettings = userSettings;
@@ -82,6 +84,7 @@ namespace TELTALIA.ViewModels.Shared
             _configurationService = configurationService;
             _warningDialog = warningDialog;
             _localizator = localizator;
+            _application = application;
 
             LoginCommand = new BaseCommand(execute_Login);
             RegisterCommand = new BaseCommand(execute_Register);
@@ -108,7 +111,7 @@ namespace TELTALIA.ViewModels.Shared
         private void execute_Login(object o)
         {
             _registrationService.VerifyCredentials(Email, Password, _userSettings.SessionId.ToString(), Application.platform,
-                _userSettings.ApplicationType == ApplicationType.Coach,
+                !_application.MobileVersion,
                 logIn,
                 (error) => showWarning("Login_Failed_Title", "Login_Failed_Message"));
         }
@@ -120,7 +123,7 @@ namespace TELTALIA.ViewModels.Shared
                 showWarning("Register_Failed_Title", "Passwords_Do_Not_Match_Message");
                 return;
             }
-            _registrationService.Register(Email, Password, _userSettings.ApplicationType == ApplicationType.Coach,
+            _registrationService.Register(Email, Password, !_application.MobileVersion,
                 logIn,
                 (code, message) => showWarning("Register_Failed_Title", "Register_Failed_Message"));
         }
