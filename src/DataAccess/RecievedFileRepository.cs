@@ -51,14 +51,14 @@ namespace TELTALIA.DataAccess
 
         public void Add(RecievedFile file)
         {
-            if (file.FileType == RecievedFileType.Package)
+            if (file.FileType == RecievedFileType.Package || _sceneRepository.GetAll().Any(x => x.Id == file.Id))
             {
                 return;
             }
             _sceneRepository.Add(new Scene
             {
                 Id = file.Id,
-                Name = Path.GetFileNameWithoutExtension(file.FileName),
+                Name = file.FileName,
                 Type = (SceneType)Enum.Parse(typeof(SceneType), file.FileType.ToString())
             });
         }

@@ -312,6 +312,7 @@ namespace Client.Tests
                 var details = app.Get<Mobile.PackageDetailsViewModel>();
                 details.NavigateTo(app.Navigate, app.LastArgs);
                 Assert.Null(details.SelectedPackage);
+                Assert.Equal("Club defensive zone", details.PackageName);
                 details.DownloadArticleCommand.Execute(null);
                 Assert.Equal("Box coverage", details.ScenesInSelectedPackage.Single().Scene.Name);
                 Assert.False(details.DownloadArticleCommand.CanExecute(null));
@@ -354,6 +355,14 @@ namespace Client.Tests
                     command.CommandText = "SELECT COUNT(*) FROM SynchronizationLog";
                     Assert.Equal(1L, command.ExecuteScalar());
                 }
+                // Changes from another device of the user are cleared by one synchronization.
+                var other = new ServerTests.Device(_server, "player@example.com", "player-password", 2);
+                other.Packages.Add(new Package { Name = "Elsewhere", Type = PackageType.Single });
+                other.Synchronize();
+                app.Get<SynchronizationService>().CheckForServerChanges();
+                Assert.True(main.HasNewChanges);
+                main.SynchronizeCommand.Execute(null);
+                Assert.False(main.HasNewChanges);
 
                 var settings = app.Get<SettingsViewModel>();
                 settings.NavigateTo(app.Navigate);
@@ -404,6 +413,9 @@ namespace Client.Tests
                 share.Email = "player@example.com";
                 share.ShareCommand.Execute(null);
                 Assert.Equal("AnyView", sender.Navigation.Single());
+                share.NavigateTo(sender.Navigate, sender.AddScene("Breakout 2.0"));
+                share.Email = "player@example.com";
+                share.ShareCommand.Execute(null);
 
                 var messages = recipient.Get<Mobile.MessagesViewModel>();
                 messages.NavigateTo(null, null);
@@ -411,6 +423,13 @@ namespace Client.Tests
                 Assert.Equal(RecievedFileType.Package, message.File.FileType);
                 messages.DownloadCommand.Execute(message);
                 Assert.Equal("The file MONDAY.ZIP is now in your filelist.", messages.InfoMessage);
+                // A scene keeps its whole name, and a second download of it ends as the first.
+                var sceneMessage = messages.Messages.Single(x => x.File.FileName == "Breakout 2.0");
+                messages.DownloadCommand.Execute(sceneMessage);
+                messages.DownloadCommand.Execute(sceneMessage);
+                Assert.False(messages.ConnectingToServer);
+                Assert.Equal("The file BREAKOUT 2.0 is now in your filelist.", messages.InfoMessage);
+                Assert.Equal("Breakout 2.0", recipient.Get<ISceneRepository>().GetAll().Single().Name);
 
                 var received = recipient.Get<RecievedPackageBrowserViewModel>();
                 received.NavigateTo(recipient.Navigate);

@@ -219,6 +219,7 @@ namespace Client.Tests
             Assert.True(isVisible(editor.FindName("ScenePreview")));
             Assert.True(isVisible(editor.FindName("ImportPictureButtonsContainer")));
             Assert.False(isVisible(editor.FindName("ImportVideoButtonsContainer")));
+            Assert.False(isVisible(editor.FindName("ImportThumbnailButton")));
             var name = (TextBox)editor.FindName("NameTextBox");
             Assert.Equal("Forecheck", name.Text);
             name.Text = "Forecheck 2";

@@ -63,6 +63,7 @@ namespace TELTALIA.ViewModels.Coach
             _shareService = shareService;
 
             _synchronizationService.NewChanges += source => HasNewChanges = true;
+            _synchronizationService.SynchronizationCompleted += result => HasNewChanges = _synchronizationService.HasUnsynchronizedChanges();
             UserSettings.PropertyChanged += userSettings_PropertyChanged;
 
             SynchronizeCommand = new RelayCommand(execute_Synchronize, canExecute_Synchronize, this);
@@ -113,7 +114,7 @@ namespace TELTALIA.ViewModels.Coach
         private void execute_Synchronize(object o)
         {
             _synchronizationService.Synchronize(
-                result => HasNewChanges = _synchronizationService.HasUnsynchronizedChanges(),
+                result => { },
                 (step, error) => { });
         }
 

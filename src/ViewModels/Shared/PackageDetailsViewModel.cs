@@ -59,7 +59,16 @@ namespace TELTALIA.ViewModels.Shared
             {
                 _selectedPackage = value;
                 NotifyPropertyChanged("SelectedPackage");
+                NotifyPropertyChanged("PackageName");
             }
+        }
+
+        /// <summary>
+        /// The package's name, or the article's while it is not downloaded.
+        /// </summary>
+        public string PackageName
+        {
+            get { return SelectedPackage != null ? SelectedPackage.Name : _article?.Name; }
         }
 
         public ObservableCollection<SceneInPackage> ScenesInSelectedPackage
