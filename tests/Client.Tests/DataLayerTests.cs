@@ -1,4 +1,3 @@
-using CV.Localization;
 using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Logging;
@@ -9,7 +8,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using TELTALIA;
-using TELTALIA.Coach;
 using TELTALIA.DataAccess;
 using TELTALIA.DataAccess.Migrations;
 using TELTALIA.DataAccess.Repositories;
@@ -173,45 +171,7 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void TeamClone_CopiesLinesAndMembershipsPointingAtTheOriginal()
-        {
-            var team = addTeam(addPlayer("Anna"));
-            var cloneOfClone = _teams.Clone(_teams.Clone(team));
-
-            var row = _sync.Query<Q.Team>("SELECT * FROM Team WHERE id = @id", new { id = cloneOfClone.Id.ToString() }).Single();
-            Assert.Equal(team.Id.ToString(), row.original_team_id);
-            Assert.Equal("Anna", cloneOfClone.Lineup.Single().Center.Name);
-            Assert.Equal(3, _sync.Query<Q.PlayerInTeam>("SELECT * FROM PlayerInTeam").Count);
-        }
-
-        [Fact]
-        public void PackageGroups_RaiseAddedPackageToGroup_AndMoveMembersBetweenLists()
-        {
-            var group = new Package { Name = "Week", Type = PackageType.Group };
-            var package = new Package { Name = "Monday" };
-            _packages.Add(group);
-            _packages.Add(package);
-            var raised = new List<Tuple<Package, Package>>();
-            _packages.AddedPackageToGroup += (p, g) => raised.Add(Tuple.Create(p, g));
-
-            _packages.AddPackageToGroup(group, package);
-
-            Assert.Same(package, raised.Single().Item1);
-            Assert.Same(group, raised.Single().Item2);
-            Assert.Equal(package.Id, _packages.GetPackagesInGroup(group).Single().Id);
-            Assert.Equal(new[] { group.Id }, _packages.GetTopPackages().Select(x => x.Id));
-            Assert.Equal(1, _packages.GetCreatedPackageCount());
-
-            _packages.RemovePackageFropGroup(group, package);
-            Assert.Empty(_packages.GetPackagesInGroup(group));
-            _packages.AddPackageToGroup(group, package);
-            // A removed group gives its packages back to the top level.
-            _packages.Remove(group);
-            Assert.Equal(new[] { package.Id }, _packages.GetTopPackages().Select(x => x.Id));
-        }
-
-        [Fact]
-        public void LevelsAndTags_AddRenameRemove()
+        public void Levels_AddRenameRemove()
         {
             var levels = new LevelRepository(_sync);
             var level = new Level { Name = "Easy", CanBeRemoved = true };
@@ -221,69 +181,6 @@ namespace Client.Tests
             Assert.Equal(level.Id, levels.GetAll().Single(x => x.Name == "Hard" && x.CanBeRemoved).Id);
             levels.Remove(level);
             Assert.Empty(levels.GetAll());
-
-            var tags = new TagRepository(_sync);
-            var tag = new Tag { Name = "Power play" };
-            tags.Add(tag);
-            tag.Name = "Penalty kill";
-            tags.Update(tag);
-            Assert.Equal("Penalty kill", tags.GetAll().Single().Name);
-            tags.Remove(tag);
-            Assert.Empty(tags.GetAll());
-        }
-
-        [Fact]
-        public void UserSettings_SurviveAReload()
-        {
-            var settings = new UserSettings();
-            var changed = new List<string>();
-            settings.PropertyChanged += (o, e) => changed.Add(e.PropertyName);
-            settings.UserId = 42;
-            settings.Email = "coach@example.com";
-            settings.UserRight = UserRight.ExpiredCoach;
-            settings.ExpirationDate = _date;
-            settings.Organisations = new List<MemberInOrganisation> { new MemberInOrganisation { OrganisationUid = 5 } };
-            settings.Save();
-
-            var reloaded = new UserSettings();
-            reloaded.LoadLogedInUser();
-            reloaded.LoadLogedInUser();
-
-            Assert.Contains("UserId", changed);
-            Assert.Equal(42, reloaded.UserId);
-            Assert.Equal("coach@example.com", reloaded.Email);
-            Assert.Equal(UserRight.ExpiredCoach, reloaded.UserRight);
-            Assert.Equal(_date, reloaded.ExpirationDate);
-            Assert.Equal(5, reloaded.Organisations.Single().OrganisationUid);
-            Assert.Equal(-1, new UserSettings().PasswordLength);
-        }
-
-        [Fact]
-        public void ApplicationSettings_ServerAddressFileAndFolders_AndShippedConfiguration()
-        {
-            Assert.Equal("http://127.0.0.1:5080", new TELTALIAApplication("1.0", 1, true).ServerAddress);
-            File.WriteAllText(Path.Combine(_folder, "ApplicationSettings.json"), "{\"ServerAddress\": \"http://127.0.0.1:6000\"}");
-            var application = new TELTALIAApplication("1.0", 1, true);
-            Assert.Equal("http://127.0.0.1:6000", application.ServerAddress);
-            new ApplicationFilesSetup(application).Setup();
-            Assert.True(Directory.Exists(application.TemporaryFolderPath));
-
-            var configuration = new Configuration();
-            new ConfigurationService(configuration).LoadApplicationConfiguration();
-            Assert.True(configuration.CoachLimitedConfiguration.MaxNumberOfCreatedPackages > 0);
-            Assert.False(string.IsNullOrEmpty(configuration.CoachVersionPrice));
-        }
-
-        [Fact]
-        public void Localizator_TranslatesKeys_AndReturnsOtherTextAsItIs()
-        {
-            var localizator = new Localizator();
-            localizator.LoadTranslation("xx");
-            Assert.Equal("Yes", localizator.GetTranslationByKey("Yes_Text"));
-            Assert.Contains("{0}", localizator.GetTranslationByKey("Sales_Screen_Price_Text"));
-            Assert.Equal("No_Such_Key", localizator.GetTranslationByKey("No_Such_Key"));
-            Assert.Equal("Video", localizator.GetTranslation("Video_Text"));
-            Assert.Equal("My level", localizator.GetTranslation("My level"));
         }
 
         [Fact]

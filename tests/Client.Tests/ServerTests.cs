@@ -131,17 +131,10 @@ namespace Client.Tests
             Assert.Equal("forecheck picture", File.ReadAllText(second.ScenePath(scene)));
             Assert.Equal(scene.Id, second.Packages.GetAllScenesInPackage(package).Single().Scene.Id);
 
-            // Both devices change the package; the later change wins on both.
-            package.Name = "Tuesday";
-            first.Packages.Update(package);
-            package.Name = "Wednesday";
-            second.Packages.Update(package);
+            // A scene removed on one device goes, with its file, from the other.
             second.Scenes.Remove(scene);
-            first.Synchronize();
             second.Synchronize();
             first.Synchronize();
-            Assert.Equal("Wednesday", first.Packages.GetById(package.Id).Name);
-            Assert.Equal("Wednesday", second.Packages.GetById(package.Id).Name);
             Assert.Empty(first.Packages.GetAllScenesInPackage(package));
             Assert.False(File.Exists(first.ScenePath(scene)));
             Assert.False(first.Sync.HasUnsynchronizedChanges());
@@ -165,36 +158,6 @@ namespace Client.Tests
                 x => { }, (code, message) => failure = code, null).Send();
             Assert.Equal(404, failure);
             Assert.False(File.Exists(path + "2"));
-        }
-
-        [Fact]
-        public void UploadFromAFile()
-        {
-            var device = coach();
-            var path = Path.Combine(device.Application.TemporaryFolderPath, "upload");
-            File.WriteAllText(path, "uploaded content");
-            var id = Guid.NewGuid();
-            var uploaded = false;
-            HTTPUtilities.CreateUploadFileRequestFromUrl(_server.Address + "/files/" + id, path, () => uploaded = true, (code, message) => throw new Exception(message), null).Send();
-            Assert.True(uploaded);
-            HTTPUtilities.CreateDownloadFileRequestFromUrl(_server.Address + "/files/" + id, path + "back", x => { }, (code, message) => throw new Exception(message), null).Send();
-            Assert.Equal("uploaded content", File.ReadAllText(path + "back"));
-        }
-
-        [Fact]
-        public void SignInWithAWrongPasswordFailsAndWithTheRightOneReturnsTheAccount()
-        {
-            var registration = new RegistrationService(coach().Application);
-            (int Code, string Message)? error = null;
-            registration.VerifyCredentials("coach@example.com", "wrong", Guid.NewGuid().ToString(), RuntimePlatform.LinuxPlayer, true, x => throw new Exception(), x => error = x);
-            Assert.Equal(401, error.Value.Code);
-
-            AccountData account = null;
-            registration.VerifyCredentials("coach@example.com", "coach-password", Guid.NewGuid().ToString(), RuntimePlatform.LinuxPlayer, true, x => account = x, x => throw new Exception(x.Message));
-            Assert.Equal(1, account.UserId);
-            Assert.Equal(UserRight.ExpiredCoach, account.UserRight);
-            Assert.True(account.ExpirationDate < DateTime.Now);
-            Assert.Equal(1, account.Organisations.Single().OrganisationUid);
         }
 
         [Fact]

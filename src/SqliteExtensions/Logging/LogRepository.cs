@@ -26,19 +26,15 @@ namespace SqliteExtensions.Logging
         }
 
         /// <summary>
-        /// The logs in their order, at most <paramref name="maxRecords"/> after the given order
-        /// number.
+        /// The logs in their order.
         /// </summary>
-        public List<LogEntry> GetAfter(long orderNumber, int maxRecords)
+        public List<LogEntry> GetAll()
         {
             using (var command = createCommand())
             {
-                return command.QueryLog($"SELECT * FROM {TableName} WHERE OrderNumber > @OrderNumber ORDER BY OrderNumber LIMIT @MaxRecords", _jsonSerializer,
-                    new { OrderNumber = orderNumber, MaxRecords = maxRecords });
+                return command.QueryLog($"SELECT * FROM {TableName} ORDER BY OrderNumber", _jsonSerializer);
             }
         }
-
-        public List<LogEntry> GetAll() => GetAfter(0, int.MaxValue);
 
         /// <summary>
         /// Adds the log keeping its Id, type, data, date and order number; a log without an order

@@ -638,7 +638,7 @@ namespace SqliteExtensions.Synchronization
                             AsyncActionParameters = action.AsyncAction.Data
                         };
                         // This reports the start of the next action, even on a retry.
-                        synchronizationStateChanged(SynchronizationStep.ExecutingAsyncActions, report);
+                        synchronizationStateChanged(SynchronizationStep.AsyncActionExecutedWithError, report);
 
                         actionWrapper = getWrapperForAction(action.AsyncAction);
                         actionWrapper.ExecuteAction(action.AsyncAction.Data, afterExecuteAsyncAction);

@@ -27,7 +27,6 @@ namespace TELTALIA.ViewModels.Shared
         private ObservableCollection<OneOf<ArticleItemViewModel, ArticleGroup>> _articles;
         private IEnumerable<OneOf<Article, ArticleGroup>> _loadedArticles;
         private ArticleGroup _selectedArticleGroup;
-        private bool _connectingToServer;
         private string _warningMessage;
 
         public MemberInOrganisation Organisation
@@ -66,19 +65,6 @@ namespace TELTALIA.ViewModels.Shared
             {
                 _selectedArticleGroup = value;
                 NotifyPropertyChanged("SelectedArticleGroup");
-            }
-        }
-
-        public bool ConnectingToServer
-        {
-            get
-            {
-                return _connectingToServer;
-            }
-            set
-            {
-                _connectingToServer = value;
-                NotifyPropertyChanged("ConnectingToServer");
             }
         }
 
@@ -135,10 +121,8 @@ namespace TELTALIA.ViewModels.Shared
 
         private void loadArticles()
         {
-            ConnectingToServer = true;
             Action<int, string> onFail = (code, message) =>
             {
-                ConnectingToServer = false;
                 WarningMessage = _localizator.GetTranslationByKey("Could_Not_Connect_To_Server_Message");
             };
             if (Organisation != null)
@@ -155,7 +139,6 @@ namespace TELTALIA.ViewModels.Shared
 
         private void showArticles(IEnumerable<OneOf<Article, ArticleGroup>> articles)
         {
-            ConnectingToServer = false;
             _loadedArticles = articles.ToList();
             updateArticles();
         }
