@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
-using System.Threading.Tasks;
 
 namespace BestHTTP
 {
@@ -17,19 +16,14 @@ namespace BestHTTP
     {
         Get,
         Post,
-        Put,
         Delete
     }
 
     public enum HTTPRequestStates
     {
         Initial,
-        Processing,
         Finished,
-        Error,
-        Aborted,
-        ConnectionTimedOut,
-        TimedOut
+        Error
     }
 
     public sealed class HTTPRequest
@@ -68,7 +62,7 @@ namespace BestHTTP
 
         public HTTPRequestStates State { get; private set; } = HTTPRequestStates.Initial;
 
-        /// <summary>The transport error when State is Error or TimedOut.</summary>
+        /// <summary>The transport error when State is Error.</summary>
         public Exception Exception { get; private set; }
 
         /// <summary>When it has subscribers, the body is handed over in fragments and the response's Data stays null.</summary>
@@ -89,23 +83,17 @@ namespace BestHTTP
 
         /// <summary>
         /// Performs the request, then calls the callback: with the response when one arrived
-        /// (State Finished), with null on a transport error (State Error or TimedOut, Exception
-        /// set). Everything happens before this returns.
+        /// (State Finished), with null on a transport error (State Error, Exception set).
+        /// Everything happens before this returns.
         /// </summary>
         public HTTPRequest Send()
         {
-            State = HTTPRequestStates.Processing;
             Exception = null;
             HTTPResponse response = null;
             try
             {
-                response = Perform();
+                response = perform();
                 State = HTTPRequestStates.Finished;
-            }
-            catch (TaskCanceledException e) when (e.InnerException is TimeoutException)
-            {
-                Exception = e;
-                State = HTTPRequestStates.TimedOut;
             }
             catch (Exception e)
             {
@@ -117,9 +105,9 @@ namespace BestHTTP
             return this;
         }
 
-        private HTTPResponse Perform()
+        private HTTPResponse perform()
         {
-            var message = new HttpRequestMessage(ToHttpMethod(), _uri);
+            var message = new HttpRequestMessage(toHttpMethod(), _uri);
             if (UploadStream != null)
             {
                 message.Content = new StreamContent(UploadStream);
@@ -147,7 +135,7 @@ namespace BestHTTP
                     var streaming = OnStreamingData;
                     if (streaming != null)
                     {
-                        StreamBody(body, response, streaming);
+                        streamBody(body, response, streaming);
                     }
                     else
                     {
@@ -162,7 +150,7 @@ namespace BestHTTP
             }
         }
 
-        private void StreamBody(Stream body, HTTPResponse response, OnStreamingDataDelegate streaming)
+        private void streamBody(Stream body, HTTPResponse response, OnStreamingDataDelegate streaming)
         {
             var size = StreamFragmentSize > 0 ? StreamFragmentSize : 4096;
             var buffer = new byte[size];
@@ -191,15 +179,13 @@ namespace BestHTTP
             }
         }
 
-        private HttpMethod ToHttpMethod()
+        private HttpMethod toHttpMethod()
         {
             var method = _method ?? (UploadStream != null || RawData != null ? HTTPMethods.Post : HTTPMethods.Get);
             switch (method)
             {
                 case HTTPMethods.Post:
                     return HttpMethod.Post;
-                case HTTPMethods.Put:
-                    return HttpMethod.Put;
                 case HTTPMethods.Delete:
                     return HttpMethod.Delete;
                 default:

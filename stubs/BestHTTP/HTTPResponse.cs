@@ -17,11 +17,11 @@ namespace BestHTTP
             Message = response.ReasonPhrase ?? string.Empty;
             foreach (var header in response.Headers)
             {
-                AddHeaderValues(header.Key, header.Value);
+                addHeaderValues(header.Key, header.Value);
             }
             foreach (var header in response.Content.Headers)
             {
-                AddHeaderValues(header.Key, header.Value);
+                addHeaderValues(header.Key, header.Value);
             }
         }
 
@@ -51,7 +51,7 @@ namespace BestHTTP
             return _headers.TryGetValue(name, out var values) && values.Count > 0 ? values[0] : null;
         }
 
-        private void AddHeaderValues(string name, IEnumerable<string> values)
+        private void addHeaderValues(string name, IEnumerable<string> values)
         {
             if (!_headers.TryGetValue(name, out var list))
             {

@@ -43,8 +43,6 @@ namespace UnityEngine.StandIn
     /// <summary>The type of Debug.unityLogger: writes each message to the console.</summary>
     public sealed class ConsoleLogger
     {
-        private static readonly object _lock = new object();
-
         internal ConsoleLogger()
         {
         }
@@ -52,29 +50,23 @@ namespace UnityEngine.StandIn
         public void Log(LogType logType, object message)
         {
             var text = message == null ? "Null" : message.ToString();
-            lock (_lock)
+            switch (logType)
             {
-                switch (logType)
-                {
-                    case LogType.Log:
-                        Console.Out.WriteLine(text);
-                        break;
-                    case LogType.Warning:
-                        Console.Out.WriteLine("Warning: " + text);
-                        break;
-                    default:
-                        Console.Error.WriteLine(logType + ": " + text);
-                        break;
-                }
+                case LogType.Log:
+                    Console.Out.WriteLine(text);
+                    break;
+                case LogType.Warning:
+                    Console.Out.WriteLine("Warning: " + text);
+                    break;
+                default:
+                    Console.Error.WriteLine(logType + ": " + text);
+                    break;
             }
         }
 
         public void LogException(Exception exception)
         {
-            lock (_lock)
-            {
-                Console.Error.WriteLine(exception == null ? "Exception: Null" : "Exception: " + exception);
-            }
+            Console.Error.WriteLine(exception == null ? "Exception: Null" : "Exception: " + exception);
         }
     }
 }

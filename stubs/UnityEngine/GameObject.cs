@@ -21,24 +21,18 @@ namespace UnityEngine
         {
             var component = new T();
             component.gameObject = this;
-            lock (_components)
-            {
-                _components.Add(component);
-            }
+            _components.Add(component);
             EngineLoop.ComponentAdded(component);
             return component;
         }
 
         public T GetComponent<T>()
         {
-            lock (_components)
+            foreach (var component in _components)
             {
-                foreach (var component in _components)
+                if (component is T found)
                 {
-                    if (component is T found)
-                    {
-                        return found;
-                    }
+                    return found;
                 }
             }
             return default(T);
@@ -46,10 +40,7 @@ namespace UnityEngine
 
         internal List<Component> SnapshotComponents()
         {
-            lock (_components)
-            {
-                return new List<Component>(_components);
-            }
+            return new List<Component>(_components);
         }
 
         public override string ToString()

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine API (not Unity itself): Input, KeyCode, Screen and
-// TouchScreenKeyboard. Keys are pressed and the screen size set through
+// TouchScreenKeyboard. No key is ever pressed; the screen size comes from
 // UnityEngine.StandIn.EngineLoop.
 using UnityEngine.StandIn;
 
@@ -13,10 +13,10 @@ namespace UnityEngine
 
     public static class Input
     {
-        /// <summary>True during the frame after EngineLoop.PressKey(key).</summary>
+        /// <summary>False: the stand-in has no keyboard.</summary>
         public static bool GetKeyDown(KeyCode key)
         {
-            return EngineLoop.IsKeyDown(key);
+            return false;
         }
     }
 

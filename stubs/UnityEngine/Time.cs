@@ -8,8 +8,5 @@ namespace UnityEngine
     {
         /// <summary>Seconds since the loop started (or was last reset).</summary>
         public static float time => EngineLoop.Time;
-
-        /// <summary>The length of the current frame in seconds.</summary>
-        public static float deltaTime => EngineLoop.DeltaTime;
     }
 }

@@ -16,23 +16,18 @@ namespace UnityEngine.Purchasing
     public enum ProductType
     {
         Consumable,
-        NonConsumable,
         Subscription
     }
 
     public enum PurchaseProcessingResult
     {
-        Complete,
         Pending
     }
 
     public enum PurchaseFailureReason
     {
-        PurchasingUnavailable,
         ProductUnavailable,
-        UserCancelled,
-        PaymentDeclined,
-        Unknown
+        PaymentDeclined
     }
 
     public enum InitializationFailureReason
@@ -228,11 +223,7 @@ namespace UnityEngine.Purchasing
             }
             var product = new Product(definition, StoreStandIn.MakeReceipt(definition));
             StoreStandIn.AddPending(product);
-            var result = _listener.ProcessPurchase(new PurchaseEventArgs(product));
-            if (result == PurchaseProcessingResult.Complete)
-            {
-                StoreStandIn.Confirm(product);
-            }
+            _listener.ProcessPurchase(new PurchaseEventArgs(product));
         }
 
         public void ConfirmPendingPurchase(Product product)
@@ -247,7 +238,6 @@ namespace UnityEngine.Purchasing.StandIn
     /// <summary>What tests use to drive and read the billing stand-in.</summary>
     public static class StoreStandIn
     {
-        private static readonly object _lock = new object();
         private static readonly List<Product> _pending = new List<Product>();
         private static readonly List<Product> _confirmed = new List<Product>();
         private static bool _approveNext;
@@ -257,62 +247,41 @@ namespace UnityEngine.Purchasing.StandIn
         /// <summary>The next InitiatePurchase (one only) is paid and delivered to ProcessPurchase.</summary>
         public static void ApproveNextPurchase()
         {
-            lock (_lock)
-            {
-                _approveNext = true;
-            }
+            _approveNext = true;
         }
 
-        /// <summary>Purchases confirmed with ConfirmPendingPurchase (or completed by ProcessPurchase), oldest first.</summary>
+        /// <summary>Purchases confirmed with ConfirmPendingPurchase, oldest first.</summary>
         public static IReadOnlyList<Product> ConfirmedPurchases
         {
-            get
-            {
-                lock (_lock)
-                {
-                    return _confirmed.ToArray();
-                }
-            }
+            get { return _confirmed.ToArray(); }
         }
 
         /// <summary>Clears approvals, pending and confirmed purchases.</summary>
         public static void Reset()
         {
-            lock (_lock)
-            {
-                _approveNext = false;
-                _pending.Clear();
-                _confirmed.Clear();
-            }
+            _approveNext = false;
+            _pending.Clear();
+            _confirmed.Clear();
         }
 
         internal static bool TakeApproval()
         {
-            lock (_lock)
-            {
-                var approved = _approveNext;
-                _approveNext = false;
-                return approved;
-            }
+            var approved = _approveNext;
+            _approveNext = false;
+            return approved;
         }
 
         internal static void AddPending(Product product)
         {
-            lock (_lock)
-            {
-                _pending.Add(product);
-            }
+            _pending.Add(product);
         }
 
         /// <summary>Only a purchase this stand-in delivered and has not yet confirmed is recorded.</summary>
         internal static void Confirm(Product product)
         {
-            lock (_lock)
+            if (product != null && _pending.Remove(product))
             {
-                if (product != null && _pending.Remove(product))
-                {
-                    _confirmed.Add(product);
-                }
+                _confirmed.Add(product);
             }
         }
 
@@ -354,14 +323,9 @@ namespace UnityEngine.Purchasing.StandIn
                     { "signature", "standin-signature" }
                 }, _json);
             }
-            else if (store == AppleAppStore.Name)
-            {
-                payload = Convert.ToBase64String(Encoding.UTF8.GetBytes("standin-receipt " + transactionId + " " + definition.storeSpecificId));
-            }
             else
             {
-                store = "StandIn";
-                payload = "standin-receipt " + transactionId;
+                payload = Convert.ToBase64String(Encoding.UTF8.GetBytes("standin-receipt " + transactionId + " " + definition.storeSpecificId));
             }
             return JsonSerializer.Serialize(new Dictionary<string, string>
             {
