@@ -1,9 +1,9 @@
 // Stand-in for NoesisGUI (not the real library): Visual, UIElement and FrameworkElement - the
 // element tree with names (FindName over the nearest name scope), resources (FindResource up the
 // tree), inherited DataContext, visibility, sizes without a layout engine (ActualWidth is Width,
-// 100 when unset, 0 when not shown), and the lifetime and input events, each of which can be
-// raised from outside by a public Raise... method (the lifetime events by the tree itself); a mouse or touch event raised on an element
-// puts the pointer over it (see InputEventArgs and VisualTreeHelper.HitTest).
+// 100 when unset, 0 when not shown), and the lifetime and input events: the tree raises the
+// lifetime ones, a public Raise... method each input one. A mouse or touch event raised on an
+// element puts the pointer over it (see InputEventArgs and VisualTreeHelper.HitTest).
 using System;
 using System.Collections.Generic;
 

@@ -147,10 +147,16 @@ namespace StandInServer
             File.WriteAllText(Path.Combine(_folder, name), JsonSerializer.Serialize(value, _json));
         }
 
-        public Account FindAccount(string email, string password = null)
+        public Account FindAccount(string email)
         {
-            return Read<List<Account>>("accounts.json").FirstOrDefault(a => string.Equals(a.Email, email, StringComparison.OrdinalIgnoreCase)
-                && (password == null || a.Password == password));
+            return Read<List<Account>>("accounts.json").FirstOrDefault(a => string.Equals(a.Email, email, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>The account when the password is its own; no account has a missing or empty one.</summary>
+        public Account FindAccount(string email, string password)
+        {
+            var account = FindAccount(email);
+            return account != null && account.Password == password ? account : null;
         }
 
         /// <summary>The user's logs after the one with <paramref name="after"/>; all of them when it is Empty or unknown.</summary>

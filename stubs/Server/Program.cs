@@ -165,7 +165,7 @@ namespace StandInServer
         {
             app.MapPost("/accounts/verify", (Credentials credentials) => store.Locked(() =>
             {
-                var account = string.IsNullOrEmpty(credentials.Password) ? null : store.FindAccount(credentials.Email, credentials.Password);
+                var account = store.FindAccount(credentials.Email, credentials.Password);
                 return account == null || (credentials.IsCoach && account.UserRight == "Player") ? Results.Unauthorized() : Results.Ok(account.Data());
             }));
             // The coach edition (IsCoach) registers a coach account, whose licence expires as it
