@@ -72,7 +72,7 @@ namespace TELTALIA.DataAccess
         private Package storeArticle(ArticleContent content)
         {
             var package = _packageRepository.GetByUid(content.Uid);
-            var storedScenes = package == null ? new List<Scene>() : _packageRepository.GetAllScenesInPackage(package).Select(x => x.Scene).ToList();
+            var storedScenes = _sceneRepository.GetAll().ToList();
             using (var transaction = _synchronizationService.BeginTransaction())
             {
                 foreach (var scene in content.Scenes)

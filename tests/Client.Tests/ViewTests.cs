@@ -243,7 +243,7 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void CoachDropsASceneOnASinglePackageRow_AndADropOutsideTheListAddsNothing()
+        public void CoachDropsASceneOnASinglePackageRowAndOnAnArticle_AndADropOutsideTheListsAddsNothing()
         {
             start(false);
             logIn("coach@example.com", "coach-password");
@@ -251,21 +251,37 @@ namespace Client.Tests
             var repository = get<IPackageRepository>();
             var single = new Package { Name = "Monday", Type = PackageType.Single };
             repository.Add(single);
-            foreach (var (scene, over) in new[] { (new Scene { Id = Guid.NewGuid(), Name = "Forecheck" }, "Monday"), (new Scene { Id = Guid.NewGuid(), Name = "Breakout" }, "PackageButton") })
+            var browser = (PackageBrowserView)packageView.FindName("BrowserView");
+            var articles = (ArticleBrowserView)packageView.FindName("ArticleBrowserView");
+            // The host's scene list starts the drag; the pointer then moves and is released over the target.
+            void drop(string name, Func<UIElement> over)
             {
+                var scene = new Scene { Id = Guid.NewGuid(), Name = name, Type = SceneType.Picture };
+                File.WriteAllBytes(Path.Combine(get<IHCVApplication>().ScenesFolderPath, scene.Id.ToString()), new byte[] { 1 });
                 get<ISceneRepository>().Add(scene);
-                // The host's scene list starts the drag; the pointer then moves and is released over a row or the panel's button.
                 var press = new MouseButtonEventArgs();
                 _view.Content.RaisePreviewMouseDown(press);
                 Singleton<DragDropManager>.Instance.StartDrag(scene, null, null, null, press);
                 frames();
-                var browser = (PackageBrowserView)packageView.FindName("BrowserView");
-                Assert.True(browser.IsVisible);
-                var target = (UIElement)packageView.FindName(over) ?? visible<Button>(browser, x => Equals(x.Content, over));
+                Assert.True(browser.IsVisible || articles.IsVisible);
+                var target = over();
                 target.RaisePreviewMouseMove(new MouseEventArgs());
                 target.RaisePreviewMouseUp(new MouseButtonEventArgs());
+                frames();
             }
+            drop("Forecheck", () => visible<Button>(browser, x => Equals(x.Content, "Monday")));
+            drop("Breakout", () => (UIElement)packageView.FindName("PackageButton"));
             Assert.Equal(new[] { "Forecheck" }, repository.GetAllScenesInPackage(single).Select(x => x.Scene.Name));
+
+            // On organisation 1's article the scene goes to the backend's article; its details show the article's name before the download.
+            click(visible<Button>(browser, x => Equals(x.Content?.ToString(), "1")));
+            Func<Button> article = () => tree(visible<StackPanel>(articles, x => x.Name == "Button" && tree(x).OfType<TextBlock>().Any(t => t.Text == "Club warm-up"))).OfType<Button>().Single();
+            drop("Cycle", article);
+            click(article());
+            var details = (PackageDetailsView)packageView.FindName("DetailsView");
+            Assert.Contains(tree(details).OfType<TextBlock>(), x => x.IsVisible && x.Text == "Club warm-up");
+            click(details, "Download");
+            Assert.Equal(new[] { "Skating circuit", "Cycle" }, tree((DependencyObject)details.FindName("SceneList")).OfType<TextBlock>().Select(x => x.Text));
         }
 
         [Fact]
