@@ -117,9 +117,8 @@ namespace TELTALIA
 		private bool canExecute_RemoveLevel(object o)
 		{
 			var level = o as Level;
-			// Assumes the command parameter is a Level; a null or non-Level value makes this
-			// throw.
-			if (level.CanBeRemoved)
+			// A null or non-Level parameter (no level bound yet) cannot be removed.
+			if (level != null && level.CanBeRemoved)
 			{
 				return true;
 			}

@@ -162,7 +162,8 @@ namespace TELTALIA.Coach
 
         private void Update()
         {
-            if (Input.GetKeyDown(KeyCode.Escape))
+            // user32 exists on Windows only, so elsewhere Escape (Android's back button) does nothing.
+            if (Input.GetKeyDown(KeyCode.Escape) && (Application.platform == RuntimePlatform.WindowsPlayer || Application.platform == RuntimePlatform.WindowsEditor))
             {
                 // Command 2 is passed to ShowWindow for the active window when Escape is pressed.
                 ShowWindow(GetActiveWindow(), 2);

@@ -2,7 +2,7 @@
 // ContentControl, UserControl, ContentPresenter, buttons (Click, Command, IsChecked with
 // Checked, radio groups), TextBlock, TextBox, PasswordBox, Label, Image, Path, Popup and
 // ScrollViewer. User actions are performed from outside through public members (PerformClick,
-// IsChecked, Password, ScrollToVerticalOffset).
+// IsChecked, Text, Password, ScrollToVerticalOffset).
 using System.Collections.Generic;
 using System.Windows.Input;
 
@@ -165,12 +165,25 @@ namespace Noesis
 
     public class TextBox : Control
     {
-        /// <summary>Two-way when bound: setting it writes to the bound source.</summary>
+        /// <summary>
+        /// Two-way when bound: setting it writes to the bound source. Setting a different text (as
+        /// typing does) raises TextChanged; a change that comes through a binding does not.
+        /// </summary>
         public string Text
         {
             get { return GetValue(nameof(Text), ""); }
-            set { SetValue(nameof(Text), value, twoWay: true); }
+            set
+            {
+                var changed = Text != (value ?? "");
+                SetValue(nameof(Text), value, twoWay: true);
+                if (changed)
+                {
+                    TextChanged?.Invoke(this, new TextChangedEventArgs());
+                }
+            }
         }
+
+        public event TextChangedEventHandler TextChanged;
 
         public bool IsReadOnly
         {

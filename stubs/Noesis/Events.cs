@@ -61,28 +61,11 @@ namespace Noesis
 
     public delegate void TouchEventHandler(object sender, TouchEventArgs e);
 
-    public class KeyEventArgs : InputEventArgs
+    public class TextChangedEventArgs : RoutedEventArgs
     {
-        public KeyEventArgs(Key key)
-        {
-            Key = key;
-        }
-
-        public Key Key { get; }
     }
 
-    public delegate void KeyEventHandler(object sender, KeyEventArgs e);
-
-    public enum Key
-    {
-        None,
-        Back,
-        Tab,
-        Enter,
-        Escape,
-        Space,
-        Delete
-    }
+    public delegate void TextChangedEventHandler(object sender, TextChangedEventArgs e);
 
     public class SizeChangedEventArgs : RoutedEventArgs
     {

@@ -64,8 +64,6 @@ namespace Noesis
         /// <summary>The element the latest mouse or touch event was raised on.</summary>
         internal static UIElement PointerOver;
 
-        public event KeyEventHandler KeyDown;
-
         /// <summary>There is no touch capture in the stand-in, so there is nothing to release.</summary>
         public void ReleaseAllTouchCaptures()
         {
@@ -74,46 +72,41 @@ namespace Noesis
         /// <summary>A mouse press on this element: PreviewMouseDown tunnels from the root down to it.</summary>
         public void RaisePreviewMouseDown(MouseButtonEventArgs e)
         {
-            raise(e, true, element => element.PreviewMouseDown?.Invoke(element, e));
+            raise(e, element => element.PreviewMouseDown?.Invoke(element, e));
         }
 
         /// <summary>A touch down on this element: PreviewTouchDown tunnels from the root down to it.</summary>
         public void RaisePreviewTouchDown(TouchEventArgs e)
         {
-            raise(e, true, element => element.PreviewTouchDown?.Invoke(element, e));
+            raise(e, element => element.PreviewTouchDown?.Invoke(element, e));
         }
 
         /// <summary>The pointer moved over this element: PreviewMouseMove tunnels from the root down to it.</summary>
         public void RaisePreviewMouseMove(MouseEventArgs e)
         {
-            raise(e, true, element => element.PreviewMouseMove?.Invoke(element, e));
+            raise(e, element => element.PreviewMouseMove?.Invoke(element, e));
         }
 
         /// <summary>A mouse release over this element: PreviewMouseUp tunnels from the root down to it.</summary>
         public void RaisePreviewMouseUp(MouseButtonEventArgs e)
         {
-            raise(e, true, element => element.PreviewMouseUp?.Invoke(element, e));
+            raise(e, element => element.PreviewMouseUp?.Invoke(element, e));
         }
 
         /// <summary>A touch moved over this element: PreviewTouchMove tunnels from the root down to it.</summary>
         public void RaisePreviewTouchMove(TouchEventArgs e)
         {
-            raise(e, true, element => element.PreviewTouchMove?.Invoke(element, e));
+            raise(e, element => element.PreviewTouchMove?.Invoke(element, e));
         }
 
         /// <summary>A touch up over this element: PreviewTouchUp tunnels from the root down to it.</summary>
         public void RaisePreviewTouchUp(TouchEventArgs e)
         {
-            raise(e, true, element => element.PreviewTouchUp?.Invoke(element, e));
+            raise(e, element => element.PreviewTouchUp?.Invoke(element, e));
         }
 
-        /// <summary>A key press on this element: KeyDown bubbles from it up to the root.</summary>
-        public void RaiseKeyDown(KeyEventArgs e)
-        {
-            raise(e, false, element => element.KeyDown?.Invoke(element, e));
-        }
-
-        private void raise(RoutedEventArgs e, bool tunnel, Action<UIElement> invoke)
+        /// <summary>Tunnels e from the root down to this element, until a handler marks it handled.</summary>
+        private void raise(RoutedEventArgs e, Action<UIElement> invoke)
         {
             e.Source = this;
             if (e is MouseEventArgs || e is TouchEventArgs)
@@ -128,10 +121,7 @@ namespace Noesis
                     route.Add(element);
                 }
             }
-            if (tunnel)
-            {
-                route.Reverse();
-            }
+            route.Reverse();
             foreach (var element in route)
             {
                 invoke(element);

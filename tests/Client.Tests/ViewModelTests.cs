@@ -257,6 +257,7 @@ namespace Client.Tests
                 levels.Add(new Level { Name = "Expert", CanBeRemoved = true, CanBeRenamed = true });
                 var view = app.Get<EditLevelsViewModel>();
                 view.NavigateTo(app.Navigate);
+                Assert.False(view.RemoveLevelCommand.CanExecute(null));
                 view.AddLevelCommand.Execute(null);
                 view.Levels.Last().Name = "Pro";
                 view.Levels.First().Name = "Novice";

@@ -144,6 +144,15 @@ namespace Client.Tests
             Assert.IsType<Mobile.PortalView>(subTabs.Child);
             click(packages.FindName("FreePackagesRadioButton"));
             Assert.IsType<Mobile.ArticleBrowserView>(subTabs.Child);
+            // A downloaded article's details show its package until one of its scenes is selected.
+            click(tree(VisualTreeHelper.GetParent(visible<TextBlock>((DependencyObject)subTabs.Child, x => x.Text == "Club warm-up"))).OfType<Button>().Single());
+            var details = Assert.IsType<Mobile.PackageDetailsView>(tabs.Child);
+            click(details, "Download");
+            Assert.True(isVisible(details.FindName("PackageContainer")));
+            ((ListBox)details.FindName("SceneList")).SelectedIndex = 0;
+            Assert.True(isVisible(details.FindName("SceneDetailsContainer")));
+            Assert.False(isVisible(details.FindName("PackageContainer")));
+            click(named<object>("PackagesButton"));
             click(named<object>("FileBrowserButton"));
             Assert.IsType<Mobile.FileBrowserView>(tabs.Child);
         }
@@ -175,7 +184,7 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void CoachOpensAGroup_AddsAPackageThroughTheWindow_AndEditsASceneOfAPackage()
+        public void CoachOpensAGroup_AddsAPackageThroughTheWindow_AndEditsThePackagesScenesOfEachType()
         {
             start(false);
             logIn("coach@example.com", "coach-password");
@@ -189,6 +198,11 @@ namespace Client.Tests
             File.WriteAllBytes(Path.Combine(get<IHCVApplication>().ScenesFolderPath, scene.Id.ToString()), new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A });
             get<ISceneRepository>().Add(scene);
             repository.UpdateSceneInPackage(single, PackageHelper.AddSceneToPackage(scene, single, repository.GetAllScenesInPackage(single)));
+            foreach (var other in new[] { new Scene { Id = Guid.NewGuid(), Name = "Breakout clip", Type = SceneType.Video }, new Scene { Id = Guid.NewGuid(), Name = "Cycle", Type = SceneType.Animation } })
+            {
+                get<ISceneRepository>().Add(other);
+                repository.UpdateSceneInPackage(single, PackageHelper.AddSceneToPackage(other, single, repository.GetAllScenesInPackage(single)));
+            }
 
             // The package panel opens on the package list.
             click(packageView.FindName("PackageButton"));
@@ -225,7 +239,6 @@ namespace Client.Tests
             var name = (TextBox)editor.FindName("NameTextBox");
             Assert.Equal("Forecheck", name.Text);
             name.Text = "Forecheck 2";
-            name.RaiseKeyDown(new KeyEventArgs(Key.Space));
             click(editor, "Levels");
             var levels = Assert.IsType<EditLevelsWindow>(named<Border>("WindowContainer").Child);
             var levelCount = tree(levels).OfType<TextBox>().Count();
@@ -240,6 +253,33 @@ namespace Client.Tests
             click(named<object>("PackagesButton"));
             Assert.Same(packageView, named<Border>("PartialViewContainer").Child);
             Assert.Equal("Forecheck 2", get<ISceneRepository>().GetAll().Single(x => x.Id == scene.Id).Name);
+
+            // A video scene without a preview offers the video and thumbnail imports.
+            void edit(int sceneIndex)
+            {
+                click(packageView.FindName("PackageButton"));
+                click(groupView, "Monday");
+                ((ListBox)details.FindName("SceneList")).SelectedIndex = sceneIndex;
+                click(details, "Edit");
+            }
+            edit(1);
+            Assert.True(isVisible(editor.FindName("ImportVideoButtonsContainer")));
+            Assert.False(isVisible(editor.FindName("ImportPictureButtonsContainer")));
+            Assert.True(isVisible(editor.FindName("ImportThumbnailButton")));
+            Assert.False(isVisible(editor.FindName("ScenePreview")));
+            // An animation without a preview shows its placeholder instead.
+            click(named<object>("PackagesButton"));
+            edit(2);
+            Assert.True(isVisible(editor.FindName("AnimationPreviewPlaceholder")));
+            Assert.False(isVisible(editor.FindName("ScenePreview")));
+            click(named<object>("PackagesButton"));
+
+            // Leaving the panel once more ends that leaving alone: the editor is not opened again.
+            var ended = 0;
+            packageView.NavigateFrom(() => ended++);
+            frames();
+            Assert.Equal(1, ended);
+            Assert.Same(packageView, named<Border>("PartialViewContainer").Child);
         }
 
         [Fact]
@@ -253,6 +293,9 @@ namespace Client.Tests
             repository.Add(single);
             var browser = (PackageBrowserView)packageView.FindName("BrowserView");
             var articles = (ArticleBrowserView)packageView.FindName("ArticleBrowserView");
+            // The drag handlers come back when the panel is shown again after another tab.
+            click(named<object>("MessagesButton"));
+            click(named<object>("PackagesButton"));
             // The host's scene list starts the drag; the pointer then moves and is released over the target.
             void drop(string name, Func<UIElement> over)
             {
@@ -297,6 +340,15 @@ namespace Client.Tests
                 click(named<object>(button));
                 var window = Assert.IsAssignableFrom<FrameworkElement>(named<Border>("WindowContainer").Child);
                 click(window.FindName("CloseButton"));
+                Assert.Null(named<Border>("WindowContainer").Child);
+            }
+            // A team window shown again still closes on its button.
+            var team = new EditTeamWindow();
+            for (int i = 0; i < 2; i++)
+            {
+                get<IWindowContentPresenter>().Open(team);
+                team.NavigateTo((viewName, args) => get<IWindowContentPresenter>().Close());
+                click(team.FindName("CloseButton"));
                 Assert.Null(named<Border>("WindowContainer").Child);
             }
             click(named<object>("VideoTutorialsButton"));

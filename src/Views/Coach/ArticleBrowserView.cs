@@ -50,6 +50,7 @@ namespace TELTALIA.Views.Coach
                 // Lifecycle events are wired by hand because this derives from UserControl rather
                 // than NoesisUserControl.
                 Initialized += OnInitialized;
+                Loaded += OnLoaded;
                 Unloaded += OnUnloaded;
                 InitializeComponent();
         }
@@ -91,15 +92,6 @@ namespace TELTALIA.Views.Coach
             _groupNameTextBox.SizeChanged += groupNameTextBox_SizeChanged;
             _groupBorder.SizeChanged += groupBorder_SizeChanged;
 
-            // These subscribe to a process-wide singleton and are never removed, so the singleton
-            // keeps this view alive and its handlers fire even after unload.
-            Singleton<DragDropManager>.Instance.OnDrag += onDragOver;
-            Singleton<DragDropManager>.Instance.OnDragStart += onDragStart;
-            Singleton<DragDropManager>.Instance.OnDragDrop += onDragDrop;
-            // OnDragDrop is subscribed twice, once for drop handling and once for onDragEnd;
-            // OnDrag is not used for the end.
-            Singleton<DragDropManager>.Instance.OnDragDrop += onDragEnd;
-
             _articleList.PreviewTouchDown += packageList_PreviewInputDown;
             _articleList.TouchUp += scenesListbox_TouchUp;
             _articleList.PreviewMouseDown += packageList_PreviewInputDown;
@@ -107,10 +99,27 @@ namespace TELTALIA.Views.Coach
             _viewModel.PropertyChanged += onViewModelPropertyChange;
         }
 
+        /// <summary>
+        /// The drag handlers are on the process-wide singleton only while this view is loaded, so
+        /// an unloaded view neither reacts to drags nor is kept alive by it.
+        /// </summary>
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            Singleton<DragDropManager>.Instance.OnDrag += onDragOver;
+            Singleton<DragDropManager>.Instance.OnDragStart += onDragStart;
+            Singleton<DragDropManager>.Instance.OnDragDrop += onDragDrop;
+            // OnDragDrop is subscribed twice, once for drop handling and once for onDragEnd;
+            // OnDrag is not used for the end.
+            Singleton<DragDropManager>.Instance.OnDragDrop += onDragEnd;
+        }
+
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
             Initialized -= OnInitialized;
-            Unloaded -= OnUnloaded;
+            Singleton<DragDropManager>.Instance.OnDrag -= onDragOver;
+            Singleton<DragDropManager>.Instance.OnDragStart -= onDragStart;
+            Singleton<DragDropManager>.Instance.OnDragDrop -= onDragDrop;
+            Singleton<DragDropManager>.Instance.OnDragDrop -= onDragEnd;
         }
         #endregion
 

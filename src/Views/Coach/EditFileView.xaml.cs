@@ -88,11 +88,11 @@ namespace TELTALIA.Views.Coach
             _sceneTypeLabel = FindName("SceneTypeLabel") as Label;
             _sceneTypeIcon = FindName("SceneTypeIcon") as Path;
             
-            // The scene fields are copied from the boxes on KeyDown, which fires before the key's
-            // character is added, so the last keystroke is only picked up by the next key press.
-            _nameTextBox.KeyDown += nameTextBox_KeyDown;
-            _descriptionTextBox.KeyDown += descriptionTextBox_KeyDown;
-            _keypointsTextBox.KeyDown += keypointsTextBox_KeyDown;
+            // The scene fields are copied from the boxes on TextChanged, which fires once the typed
+            // character is in the text.
+            _nameTextBox.TextChanged += nameTextBox_TextChanged;
+            _descriptionTextBox.TextChanged += descriptionTextBox_TextChanged;
+            _keypointsTextBox.TextChanged += keypointsTextBox_TextChanged;
             // Both handlers filter on PropertyName, so every view-model change reaches both and
             // each ignores all but its own property.
             _viewModel.PropertyChanged += onScenePreviewChanged;
@@ -260,17 +260,17 @@ namespace TELTALIA.Views.Coach
         /// The fields are written on the Scene object itself; if Scene is replaced, the boxes go on
         /// writing to whichever instance is current.
         /// </summary>
-        private void nameTextBox_KeyDown(object sender, KeyEventArgs args)
+        private void nameTextBox_TextChanged(object sender, TextChangedEventArgs args)
         {
             _viewModel.Scene.Name = _nameTextBox.Text;
         }
 
-        private void descriptionTextBox_KeyDown(object sender, KeyEventArgs args)
+        private void descriptionTextBox_TextChanged(object sender, TextChangedEventArgs args)
         {
             _viewModel.Scene.Description = _descriptionTextBox.Text;
         }
 
-        private void keypointsTextBox_KeyDown(object sender, KeyEventArgs args)
+        private void keypointsTextBox_TextChanged(object sender, TextChangedEventArgs args)
         {
             _viewModel.Scene.Keypoints = _keypointsTextBox.Text;
         }

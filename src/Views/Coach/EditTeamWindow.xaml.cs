@@ -20,6 +20,7 @@ namespace TELTALIA.Views.Coach
         
         public EditTeamWindow()
         {
+            Loaded += onLoaded;
             InitializeComponent();
         }
         
@@ -31,6 +32,13 @@ namespace TELTALIA.Views.Coach
         protected override void OnInitialized(object sender, Noesis.EventArgs args)
         {
             _viewModel = ServiceLocator.Instance?.Container?.GetService<ViewModels.Coach.EditTeamViewModel>();
+        }
+
+        /// <summary>
+        /// Runs on every showing, so a window shown again gets back what OnUnloaded released.
+        /// </summary>
+        private void onLoaded(object sender, Noesis.RoutedEventArgs e)
+        {
             DataContext = _viewModel;
             
             _closeButton = FindName("CloseButton") as Button;
@@ -39,8 +47,8 @@ namespace TELTALIA.Views.Coach
 
         protected override void OnUnloaded(object sender, Noesis.RoutedEventArgs e) 
         {
-            // Clearing DataContext drops the bindings to the view model; OnInitialized is not
-            // re-run, so reloading this instance leaves _closeButton null.
+            // Clearing DataContext drops the bindings to the view model; onLoaded sets them and
+            // the close button again when this instance is shown again.
             DataContext = null;
             _closeButton.Click -= onCloseButtonClick;
             _closeButton = null;

@@ -33,6 +33,7 @@ namespace TELTALIA.Views.Coach
         public PackageBrowserView()
         {
             Initialized += OnInitialized;
+            Loaded += OnLoaded;
             Unloaded += OnUnloaded;
             InitializeComponent();
         }
@@ -56,6 +57,16 @@ namespace TELTALIA.Views.Coach
                 FindName("DragIconVisibilityPlaceholder") as FrameworkElement;
             _packageGroupView = FindName("PackageGroupView") as PackageGroupView;
 
+            _packageList.PreviewTouchDown += scenesListbox_PreviewTouchDown;
+            _packageList.TouchUp += scenesListbox_TouchUp;
+            _packageList.PreviewMouseDown += packageList_PreviewMouseDown;
+        }
+
+        /// <summary>
+        /// The drag handlers are on the process-wide singleton only while this view is loaded.
+        /// </summary>
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
             Singleton<DragDropManager>.Instance.OnDrag += onDragOver;
             Singleton<DragDropManager>.Instance.OnDragDrop += onDragDrop;
 
@@ -63,16 +74,14 @@ namespace TELTALIA.Views.Coach
             // Also on OnDragDrop, after onDragDrop, so the start point is reset once each drop is
             // handled.
             Singleton<DragDropManager>.Instance.OnDragDrop += onDragEnd;
-
-            _packageList.PreviewTouchDown += scenesListbox_PreviewTouchDown;
-            _packageList.TouchUp += scenesListbox_TouchUp;
-            _packageList.PreviewMouseDown += packageList_PreviewMouseDown;
         }
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
             Initialized -= OnInitialized;
-            Unloaded -= OnUnloaded;
+            Singleton<DragDropManager>.Instance.OnDrag -= onDragOver;
+            Singleton<DragDropManager>.Instance.OnDragDrop -= onDragDrop;
+            Singleton<DragDropManager>.Instance.OnDragDrop -= onDragEnd;
         }
 
         public void NavigateTo(Action<string, object[]> navigateAway, params object[] parameters)
@@ -190,8 +199,8 @@ namespace TELTALIA.Views.Coach
                                 FindName("Grid") as Button;
                             if (button == null)
                             {
-                                _lastPackageItemDragedOver = null;
                                 setPopupOpen(_lastPackageItemDragedOver, false);
+                                _lastPackageItemDragedOver = null;
                                 return;
                             }
 

@@ -39,6 +39,7 @@ namespace TELTALIA.Views.Coach
         public PackageGroupView()
         {
             this.Initialized += this.OnInitialized;
+            this.Loaded += this.OnLoaded;
             this.Unloaded += this.OnUnloaded;
 
             InitializeComponent();
@@ -71,19 +72,25 @@ namespace TELTALIA.Views.Coach
 
             _addPackageToGroupWindow = new AddPackageToGroupWindow();
 
-            // These handlers are never removed in OnUnloaded, so DragDropManager keeps this view
-            // alive and calls it after unload. The handlers therefore return early when not
-            // visible.
-            Singleton<DragDropManager>.Instance.OnDrag += onDragOver;
-            Singleton<DragDropManager>.Instance.OnDragDrop += onDragDrop;
             _packageList.PreviewTouchDown += packageList_PreviewInputDown;
             _packageList.PreviewMouseDown += packageList_PreviewInputDown;
+        }
+
+        /// <summary>
+        /// The drag handlers are on the process-wide singleton only while this view is loaded. They
+        /// also return early when the view is not visible.
+        /// </summary>
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            Singleton<DragDropManager>.Instance.OnDrag += onDragOver;
+            Singleton<DragDropManager>.Instance.OnDragDrop += onDragDrop;
         }
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
             this.Initialized -= this.OnInitialized;
-            this.Unloaded -= this.OnUnloaded;
+            Singleton<DragDropManager>.Instance.OnDrag -= onDragOver;
+            Singleton<DragDropManager>.Instance.OnDragDrop -= onDragDrop;
         }
 
         public void NavigateTo(Action<string, object[]> requestNavigation, params object[] parameters)

@@ -45,6 +45,7 @@ namespace TELTALIA.Views.Coach
         public PackageView()
         {
             this.Initialized += this.OnInitialized;
+            this.Loaded += this.OnLoaded;
             this.Unloaded += this.OnUnloaded;
 
             InitializeComponent();
@@ -79,7 +80,13 @@ namespace TELTALIA.Views.Coach
             _hidePackageDetailsAnimation.Completed += hidePackageDetailsAnimation_Completed;
 
             _visibility = PackageViewVisibility.Button;
+        }
 
+        /// <summary>
+        /// The drag handler is on the process-wide singleton only while this view is loaded.
+        /// </summary>
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
             // Any drag of a scene or team opens the list panel automatically, so a drop target is
             // available.
             Singleton<DragDropManager>.Instance.OnDragStart += onDragOver;
@@ -88,7 +95,7 @@ namespace TELTALIA.Views.Coach
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
             this.Initialized -= this.OnInitialized;
-            this.Unloaded -= this.OnUnloaded;
+            Singleton<DragDropManager>.Instance.OnDragStart -= onDragOver;
         }
 
         public void NavigateTo(Action<string, object[]> navigateAway, params object[] parameters)
@@ -128,26 +135,25 @@ namespace TELTALIA.Views.Coach
 
         public void NavigateFrom(Action navigationEnded)
         {
+            // Removes itself, so a later hide does not invoke this navigation's callback again.
+            void hideAnimation_Completed(object sender, EventArgs e)
+            {
+                _hideAnimation.Completed -= hideAnimation_Completed;
+                navigationEnded?.Invoke();
+            }
+
             if (_visibility == PackageViewVisibility.Details)
             {
                 _detailsView.NavigateFrom(() =>
                 {
-                    // A new Completed handler is added on every NavigateFrom and never removed.
-                    // Later hides therefore also invoke the callbacks of earlier navigations.
-                    _hideAnimation.Completed += (object sender, EventArgs e) =>
-                    {
-                        navigationEnded?.Invoke();
-                    };
+                    _hideAnimation.Completed += hideAnimation_Completed;
                     _hideAnimation.Begin();
                     _visibility = PackageViewVisibility.None;
                 });
             }
             else
             {
-                _hideAnimation.Completed += (object sender, EventArgs e) =>
-                {
-                    navigationEnded?.Invoke();
-                };
+                _hideAnimation.Completed += hideAnimation_Completed;
                 _hideAnimation.Begin();
                 if (_visibility == PackageViewVisibility.Articles)
                 {
@@ -169,10 +175,9 @@ namespace TELTALIA.Views.Coach
             if (_visibility == PackageViewVisibility.Button)
             {
                 // The last list is requested first so the browser content is set before the
-                // slide-in animation starts.
+                // slide-in animation starts; the request also sets _visibility to that list.
                 requestNavigationDelegate(GetLastListNavigationRequestOrDefault().Item1, GetLastListNavigationRequestOrDefault().Item2);
                 _showBrowserAnimation.Begin();
-                _visibility = PackageViewVisibility.List;
             }
             else if (_visibility == PackageViewVisibility.Articles)
             {
