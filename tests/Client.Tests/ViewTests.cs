@@ -152,7 +152,6 @@ namespace Client.Tests
             ((ListBox)details.FindName("SceneList")).SelectedIndex = 0;
             Assert.True(isVisible(details.FindName("SceneDetailsContainer")));
             Assert.False(isVisible(details.FindName("PackageContainer")));
-            click(named<object>("PackagesButton"));
             click(named<object>("FileBrowserButton"));
             Assert.IsType<Mobile.FileBrowserView>(tabs.Child);
         }
