@@ -29,9 +29,8 @@ namespace TELTALIA
             Action<string> onSuccess, Action<int, string> onFail, Action<int, int> onProgress)
         {
             // The stream is opened as soon as the request is built, so a request that is never
-            // sent leaves it open. OpenOrCreate does not truncate, so an older, longer file keeps
-            // its trailing bytes.
-            FileStream fs = new FileStream(destinationPath, FileMode.OpenOrCreate);
+            // sent leaves it open. Create truncates an older file at the destination.
+            FileStream fs = new FileStream(destinationPath, FileMode.Create);
             HTTPRequest request = new HTTPRequest(new Uri(url), (req, resp) =>
             {
                 // Runs for success, failure and abort alike, so the file handle is released before
@@ -111,7 +110,7 @@ namespace TELTALIA
         public static HTTPRequest CreateUploadFileRequestFromUrl(string url, Stream stream,
             Action onSuccess, Action<int, string> onFail, Action<int, int> onProgress)
         {
-            HTTPRequest request = new HTTPRequest(new Uri(url), (req, resp) =>
+            HTTPRequest request = new HTTPRequest(new Uri(url), HTTPMethods.Post, (req, resp) =>
             {
                 // The upload stream is disposed whatever the outcome, so callers must not reuse it
                 // after the request completes.
@@ -131,18 +130,7 @@ namespace TELTALIA
             // The length is read before sending, so the stream must support Length; progress is
             // reported against this value, cast to int.
             long fileSize = stream.Length;
-            long totalUploaded = 0;
-            request.OnStreamingData += (req, resp, dataFragment, dataFragmentLength) =>
-            {
-                if (resp != null && resp.IsSuccess)
-                {
-                    // This counts fragments of the response received while streaming, not bytes
-                    // sent, even though it is reported against the upload length.
-                    totalUploaded += dataFragmentLength;
-                    onProgress?.Invoke((int)totalUploaded, (int)fileSize);
-                }
-                return true;
-            };
+            request.OnUploadProgress += (req, uploaded, length) => onProgress?.Invoke((int)uploaded, (int)fileSize);
 
             return request;
         }

@@ -1,16 +1,22 @@
 // Replacement of the BestHTTP client (not the real library): HTTPRequest over one shared
 // System.Net.Http.HttpClient. Send() performs the request synchronously and calls
-// OnStreamingData and the finished callback on the calling thread before it returns.
+// OnUploadProgress, OnStreamingData and the finished callback on the calling thread before it
+// returns.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace BestHTTP
 {
     public delegate void OnRequestFinishedDelegate(HTTPRequest req, HTTPResponse resp);
 
     public delegate bool OnStreamingDataDelegate(HTTPRequest req, HTTPResponse resp, byte[] dataFragment, int dataFragmentLength);
+
+    public delegate void OnUploadProgressDelegate(HTTPRequest request, long uploaded, long length);
 
     public enum HTTPMethods
     {
@@ -31,7 +37,7 @@ namespace BestHTTP
         private static readonly HttpClient _client = new HttpClient(new SocketsHttpHandler { UseProxy = false });
 
         private readonly Uri _uri;
-        private readonly HTTPMethods? _method;
+        private readonly HTTPMethods _method = HTTPMethods.Get;
         private readonly OnRequestFinishedDelegate _callback;
         private readonly List<KeyValuePair<string, string>> _headers = new List<KeyValuePair<string, string>>();
 
@@ -67,6 +73,9 @@ namespace BestHTTP
 
         /// <summary>When it has subscribers, the body is handed over in fragments and the response's Data stays null.</summary>
         public event OnStreamingDataDelegate OnStreamingData;
+
+        /// <summary>Called after each piece of UploadStream is sent, with the bytes sent so far and the stream's length.</summary>
+        public event OnUploadProgressDelegate OnUploadProgress;
 
         /// <summary>Adds a value to the header (a header may have several).</summary>
         public void AddHeader(string name, string value)
@@ -110,7 +119,7 @@ namespace BestHTTP
             var message = new HttpRequestMessage(toHttpMethod(), _uri);
             if (UploadStream != null)
             {
-                message.Content = new StreamContent(UploadStream);
+                message.Content = new UploadContent(this);
             }
             else if (RawData != null)
             {
@@ -127,10 +136,10 @@ namespace BestHTTP
             }
 
             // The message is not disposed: that would dispose UploadStream, which the caller owns.
-            using (var httpResponse = _client.SendAsync(message, HttpCompletionOption.ResponseHeadersRead).GetAwaiter().GetResult())
+            using (var httpResponse = _client.Send(message, HttpCompletionOption.ResponseHeadersRead))
             {
                 var response = new HTTPResponse(httpResponse);
-                using (var body = httpResponse.Content.ReadAsStreamAsync().GetAwaiter().GetResult())
+                using (var body = httpResponse.Content.ReadAsStream())
                 {
                     var streaming = OnStreamingData;
                     if (streaming != null)
@@ -181,8 +190,7 @@ namespace BestHTTP
 
         private HttpMethod toHttpMethod()
         {
-            var method = _method ?? (UploadStream != null || RawData != null ? HTTPMethods.Post : HTTPMethods.Get);
-            switch (method)
+            switch (_method)
             {
                 case HTTPMethods.Post:
                     return HttpMethod.Post;
@@ -190,6 +198,42 @@ namespace BestHTTP
                     return HttpMethod.Delete;
                 default:
                     return HttpMethod.Get;
+            }
+        }
+    
+        /// <summary>UploadStream as the body, read and sent in pieces of 4096 bytes.</summary>
+        private sealed class UploadContent : HttpContent
+        {
+            private readonly HTTPRequest _request;
+
+            public UploadContent(HTTPRequest request)
+            {
+                _request = request;
+            }
+
+            protected override void SerializeToStream(Stream stream, TransportContext context, CancellationToken cancellationToken)
+            {
+                var buffer = new byte[4096];
+                long uploaded = 0;
+                int read;
+                while ((read = _request.UploadStream.Read(buffer, 0, buffer.Length)) > 0)
+                {
+                    stream.Write(buffer, 0, read);
+                    uploaded += read;
+                    _request.OnUploadProgress?.Invoke(_request, uploaded, _request.UploadStream.Length);
+                }
+            }
+
+            protected override Task SerializeToStreamAsync(Stream stream, TransportContext context)
+            {
+                SerializeToStream(stream, context, CancellationToken.None);
+                return Task.CompletedTask;
+            }
+
+            protected override bool TryComputeLength(out long length)
+            {
+                length = _request.UploadStream.Length;
+                return true;
             }
         }
     }

@@ -141,17 +141,24 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void DownloadWithFileSizeReportsProgressAndAFailedOneLeavesNoFile()
+        public void AFileUploadsAndDownloadsOverAnOlderOneWithProgress_AndAFailedDownloadLeavesNoFile()
         {
             var device = coach();
             var path = Path.Combine(device.Application.TemporaryFolderPath, "download");
+            var url = _server.Address + "/files/" + Guid.NewGuid();
+            File.WriteAllText(path, "forecheck picture");
             var progress = new List<(int, int)>();
+            HTTPUtilities.CreateUploadFileRequestFromUrl(url, path, () => { }, (code, message) => throw new Exception(message), (done, size) => progress.Add((done, size))).Send();
+            Assert.Equal((17, 17), progress.Last());
+
+            File.WriteAllText(path, "an older, longer picture");
+            progress.Clear();
             string downloaded = null;
-            HTTPUtilities.CreateDownloadFileRequestFromUrl(_server.Address + "/files/c18ccbde-6644-4d09-9c81-7bb31e81abaa", path,
+            HTTPUtilities.CreateDownloadFileRequestFromUrl(url, path,
                 x => downloaded = x, (code, message) => throw new Exception(message), (done, size) => progress.Add((done, size))).Send();
-            var length = (int)new FileInfo(path).Length;
             Assert.Equal(path, downloaded);
-            Assert.Equal((length, length), progress.Last());
+            Assert.Equal("forecheck picture", File.ReadAllText(path));
+            Assert.Equal((17, 17), progress.Last());
 
             var failure = 0;
             HTTPUtilities.CreateDownloadFileRequestFromUrl(_server.Address + "/files/" + Guid.NewGuid(), path + "2",

@@ -30,7 +30,8 @@ namespace Client.Tests
     public class MemoryServerConnector : IServerConnector
     {
         public List<LogEntry> Logs = new List<LogEntry>();
-        public bool FailGetLogs, FailUpload;
+        public bool FailGetLogs, FailUpload, HoldGetLogs;
+        public Action Held;
 
         private IEnumerable<LogEntry> after(Guid id) => Logs.SkipWhile(x => id != Guid.Empty && Logs.Any(l => l.Id == id) && x.Id != id).Skip(id == Guid.Empty || !Logs.Any(l => l.Id == id) ? 0 : 1);
 
@@ -39,6 +40,7 @@ namespace Client.Tests
         public void GetLogs(Guid lastServerLogId, LogRepository incomingLogs, Action<GetLogsResponse> onSuccess, Action<GetLogsError, string> onFail)
         {
             if (FailGetLogs) { onFail(GetLogsError.ConnectionFailed, "offline"); return; }
+            if (HoldGetLogs) { HoldGetLogs = false; Held = () => GetLogs(lastServerLogId, incomingLogs, onSuccess, onFail); return; }
             foreach (var log in after(lastServerLogId)) incomingLogs.Add(new LogEntry { Id = log.Id, Type = log.Type, EntityType = log.EntityType, Data = log.Data, CreationDate = log.CreationDate });
             onSuccess(new GetLogsResponse { ServerTime = DateTime.UtcNow });
         }
@@ -163,7 +165,7 @@ namespace Client.Tests
         }
 
         [Fact]
-        public void FailedGetOrUploadReportsTheStepAndAllowsARetry()
+        public void FailedGetOrUploadReportsTheStepAndAllowsARetry_ButNoSecondRunWhileOneAwaitsTheServer()
         {
             var service = device();
             service.Insert(new Note { id = "a" });
@@ -178,7 +180,12 @@ namespace Client.Tests
             Assert.Empty(_server.Logs);
 
             _server.FailUpload = false;
-            Assert.Equal(SynchronizationCompletedResults.Succesfull, sync(service));
+            _server.HoldGetLogs = true;
+            SynchronizationCompletedResults? first = null;
+            service.Synchronize(x => first = x, null);
+            Assert.Null(sync(service));
+            _server.Held();
+            Assert.Equal(SynchronizationCompletedResults.Succesfull, first);
             Assert.Single(_server.Logs);
         }
 
@@ -214,6 +221,7 @@ namespace Client.Tests
             Assert.False(second.HasUnsynchronizedChanges());
 
             first.Insert(new Note { id = "a" });
+            Assert.True(first.HasUnsynchronizedChanges());
             sync(first);
             second.CheckForServerChanges();
             second.CheckForServerChanges();

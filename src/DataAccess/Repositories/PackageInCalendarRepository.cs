@@ -138,7 +138,7 @@ namespace TELTALIA.DataAccess.Repositories
         /// </summary>
         private void checkDateTime(DateTime dateTime)
         {
-            if (dateTime.Hour < 4 && dateTime.Hour >= 24)
+            if (dateTime.Hour < 4 || dateTime.Hour >= 24)
             {
                 throw new ArgumentException();
             }

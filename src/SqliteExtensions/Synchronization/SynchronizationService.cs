@@ -339,14 +339,13 @@ namespace SqliteExtensions.Synchronization
             var numberOfAsyncActions = 0L;
             using (var command = _databseConnection.CreateCommand())
             {
-                // When SynchronizationLog is empty, the subquery is NULL, the comparison is never
-                // true, and the count is 0.
-                command.CommandText = @"SELECT COUNT(*) FROM Log WHERE OrderNumber > (
+                // When SynchronizationLog is empty, the subquery is NULL and every log counts.
+                command.CommandText = @"SELECT COUNT(*) FROM Log WHERE OrderNumber > IFNULL((
                     SELECT l.OrderNumber
                     FROM SynchronizationLog sl
                     INNER JOIN Log l ON l.Id = sl.LocalLogId
                     ORDER BY sl.Id DESC LIMIT 1
-                )";
+                ), 0)";
                 numberOfUnsyncedLogs = (long)command.ExecuteScalar();
 
                 command.CommandText = @"SELECT COUNT(*) FROM AsyncAction";
@@ -401,8 +400,12 @@ namespace SqliteExtensions.Synchronization
         /// </summary>
         public void Synchronize(Action<SynchronizationCompletedResults> onCompleted, Action<SynchronizationStep, object> onFail, Action<SynchronizationStep, object> onProgress = null, bool forceReset = false)
         {
-            // A synchronization already in progress is not rejected. The flag is reset only by
-            // synchronizationFinished.
+            // A call while a synchronization is in progress does nothing. The flag is reset only
+            // by synchronizationFinished.
+            if (SynchronizationInProgress)
+            {
+                return;
+            }
             SynchronizationInProgress = true;
             _progressDuringSynchronization = onProgress;
             // Working tables from a previous run are emptied first, so a failed run cannot leak
@@ -558,7 +561,7 @@ namespace SqliteExtensions.Synchronization
                     {
                         synchronizationStateChanged(SynchronizationStep.LogsUploadedWithError, new LogsUploadedWithErrorProgressReport { ErrorType = errorType, ErrorMessage = error });
                         synchronizationFinished();
-                        onFail(SynchronizationStep.LogsUploadedWithError, new LogsUploadedWithErrorProgressReport { ErrorType = errorType, ErrorMessage = error });
+                        onFail?.Invoke(SynchronizationStep.LogsUploadedWithError, new LogsUploadedWithErrorProgressReport { ErrorType = errorType, ErrorMessage = error });
                     };
                     _serverConector.UploadLogs(lastMergedId, getLogRepository("MergedOutgoingLog"), onSucessCallback, onFaultCallback);
                 }
@@ -566,7 +569,7 @@ namespace SqliteExtensions.Synchronization
             {
                 synchronizationStateChanged(SynchronizationStep.GetLogsWithErrors, new GetLogsWithErrorsProgressReport { ErrorType = erorr, ErrorMessage = errorMessage });
                 synchronizationFinished();
-                onFail(SynchronizationStep.GetLogsWithErrors, new GetLogsWithErrorsProgressReport { ErrorType = erorr, ErrorMessage = errorMessage });
+                onFail?.Invoke(SynchronizationStep.GetLogsWithErrors, new GetLogsWithErrorsProgressReport { ErrorType = erorr, ErrorMessage = errorMessage });
             });
         }
         
@@ -638,7 +641,7 @@ namespace SqliteExtensions.Synchronization
                             AsyncActionParameters = action.AsyncAction.Data
                         };
                         // This reports the start of the next action, even on a retry.
-                        synchronizationStateChanged(SynchronizationStep.AsyncActionExecutedWithError, report);
+                        synchronizationStateChanged(SynchronizationStep.AsyncActionStarted, report);
 
                         actionWrapper = getWrapperForAction(action.AsyncAction);
                         actionWrapper.ExecuteAction(action.AsyncAction.Data, afterExecuteAsyncAction);

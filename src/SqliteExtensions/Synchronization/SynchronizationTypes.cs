@@ -20,6 +20,7 @@ namespace SqliteExtensions.Synchronization
         LogsUploadedSuccesfully,
         LogsUploadedWithError,
         ExecutingAsyncActions,
+        AsyncActionStarted,
         AsyncActionExecutedSuccesfully,
         AsyncActionExecutedWithError,
         SynchronizationCompleted
