@@ -200,7 +200,7 @@ namespace BestHTTP
                     return HttpMethod.Get;
             }
         }
-    
+
         /// <summary>UploadStream as the body, read and sent in pieces of 4096 bytes.</summary>
         private sealed class UploadContent : HttpContent
         {
