@@ -48,7 +48,7 @@ namespace TELTALIA
         {
             // LogLevel None turns all output off; otherwise only levels at or above LogLevel pass,
             // relying on the enum's rising numeric order.
-            if (LogLevel == LogLevel.None || (int)logLevel < (int)LogLevel)
+            if (LogLevel == LogLevel.None || logLevel < LogLevel)
                 return;
 
             if (formatter != null)

@@ -27,16 +27,16 @@ namespace TELTALIA
 		/// </summary>
 		public UserException(string message) : base(message)
 		{
-			var l = new List<string>();
-			l.Add(message);
-			UserMessages = l.AsReadOnly();
+			var messages = new List<string>();
+			messages.Add(message);
+			UserMessages = messages.AsReadOnly();
 		}
 
 		public UserException(string message, Exception inner) : base(message, inner)
 		{
-			var l = new List<string>();
-			l.Add(message);
-			UserMessages = l.AsReadOnly();
+			var messages = new List<string>();
+			messages.Add(message);
+			UserMessages = messages.AsReadOnly();
 		}
 	}
 }

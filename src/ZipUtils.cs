@@ -89,10 +89,10 @@ namespace TELTALIA
 		}
 
 		/// <summary>
-		/// Extracts only top-level entries into DstFile. Entries containing "/" are skipped, so
-		/// subfolders are never recreated, and targets that resolve outside DstFile are dropped.
+		/// Extracts only top-level entries into DstFolder. Entries containing "/" are skipped, so
+		/// subfolders are never recreated, and targets that resolve outside DstFolder are dropped.
 		/// </summary>
-		public static void UnZip(string SrcFile, string DstFile)
+		public static void UnZip(string SrcFile, string DstFolder)
 		{
 			FileStream SrcStream = new FileStream(SrcFile, FileMode.Open, FileAccess.Read);
 			ZipInputStream Stream = new ZipInputStream(SrcStream);
@@ -104,8 +104,8 @@ namespace TELTALIA
 				{
 					try
 					{
-						string target = DstFile + "/" + filename;
-						if (!IsInsideFolder(DstFile, target))
+						string target = DstFolder + "/" + filename;
+						if (!IsInsideFolder(DstFolder, target))
 							continue;
 						FileStream DstStream = new FileStream(target, FileMode.Create, FileAccess.Write);
 						int count;
@@ -130,7 +130,7 @@ namespace TELTALIA
 		/// <summary>
 		/// Same extraction as the two-argument overload; setNoBackupFlag is not read here.
 		/// </summary>
-		public static void UnZip(string SrcFile, string DstFile, bool setNoBackupFlag)
+		public static void UnZip(string SrcFile, string DstFolder, bool setNoBackupFlag)
 		{
 			FileStream SrcStream = new FileStream(SrcFile, FileMode.Open, FileAccess.Read);
 			ZipInputStream Stream = new ZipInputStream(SrcStream);
@@ -142,8 +142,8 @@ namespace TELTALIA
 				{
 					try
 					{
-						string target = DstFile + "/" + filename;
-						if (!IsInsideFolder(DstFile, target))
+						string target = DstFolder + "/" + filename;
+						if (!IsInsideFolder(DstFolder, target))
 							continue;
 						FileStream DstStream = new FileStream(target, FileMode.Create, FileAccess.Write);
 						int count;

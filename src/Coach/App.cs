@@ -100,7 +100,7 @@ namespace TELTALIA.Coach
                 {
                 };
                 _synchronizationService = ServiceLocator.Instance.Container.GetService<SynchronizationService>();
-                var connectionService = ServiceLocator.Instance.Container.GetService<DataAccess.SynchronizedUserSettings>();
+                var synchronizedUserSettings = ServiceLocator.Instance.Container.GetService<DataAccess.SynchronizedUserSettings>();
                 var appConfigurationService = ServiceLocator.Instance.Container.GetService<DataAccess.ConfigurationService>();
                 // Must run before the language and user id checks below, which read values it
                 // loads.
@@ -145,7 +145,7 @@ namespace TELTALIA.Coach
                     UnityEngine.CrashReportHandler.CrashReportHandler.SetUserMetadata("user_id", _userSettings.UserId.ToString());
                 }
 
-                ((_mainView as Views.IMainView)).Start();
+                (_mainView as Views.IMainView).Start();
 
                 // Started by name, so renaming ExecuteTask breaks it without a compiler error.
                 StartCoroutine("ExecuteTask");

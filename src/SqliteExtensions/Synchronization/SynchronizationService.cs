@@ -276,13 +276,11 @@ namespace SqliteExtensions.Synchronization
         /// </summary>
         public List<T> Query<T>(string query)
         {
-            var result = new List<T>();
             using (var command = _databseConnection.CreateCommand())
             {
                 command.Transaction = _databaseTransaction?._transaction;
-                result = command.Query<T>(query);
+                return command.Query<T>(query);
             }
-            return result;
         }
 
         /// <summary>
@@ -291,13 +289,11 @@ namespace SqliteExtensions.Synchronization
         /// </summary>
         public List<T> Query<T>(string query, object parameters)
         {
-            var result = new List<T>();
             using (var command = _databseConnection.CreateCommand())
             {
                 command.Transaction = _databaseTransaction?._transaction;
-                result = command.Query<T>(query, parameters);
+                return command.Query<T>(query, parameters);
             }
-            return result;
         }
 
         private void checkForSynchronizationInProgress()
@@ -580,9 +576,9 @@ namespace SqliteExtensions.Synchronization
             // Actions are read in ascending Id order and then reversed, so the last list element
             // is the oldest action. Work always happens at the end of the list, so removing the
             // finished action with RemoveAt(Count - 1) never shifts the other elements.
-            var actionToExecute  = readAllAsyncActions().AsEnumerable().Reverse().Select(x => new AsyncActionMetadata { AsyncAction = x, RetriesLeft = _maxNumberOfAsyncActionRetries }).ToList();
-            var action = actionToExecute.LastOrDefault();
-            var numberofActionsToExecute = actionToExecute.Count;
+            var actionsToExecute = readAllAsyncActions().AsEnumerable().Reverse().Select(x => new AsyncActionMetadata { AsyncAction = x, RetriesLeft = _maxNumberOfAsyncActionRetries }).ToList();
+            var action = actionsToExecute.LastOrDefault();
+            var numberofActionsToExecute = actionsToExecute.Count;
             var hasErrosDuringExecution = false;
             if(action != null)
             {
@@ -604,7 +600,7 @@ namespace SqliteExtensions.Synchronization
                         Result = result,
                         AdditionalData = additionalData,
                         ToExecute = numberofActionsToExecute,
-                        Executing = (numberofActionsToExecute - actionToExecute.Count),
+                        Executing = (numberofActionsToExecute - actionsToExecute.Count),
                         AsyncActionParameters = action.AsyncAction.Data
                     };
                     if(result == AsyncActionResult.Succes)
@@ -613,22 +609,22 @@ namespace SqliteExtensions.Synchronization
                         synchronizationStateChanged(SynchronizationStep.AsyncActionExecutedSuccesfully,
                             finishedAsyncActionProgressReport);
 
-                        actionToExecute.RemoveAt(actionToExecute.Count - 1);
-                        action = actionToExecute.LastOrDefault();
+                        actionsToExecute.RemoveAt(actionsToExecute.Count - 1);
+                        action = actionsToExecute.LastOrDefault();
                     }
-                    else if(actionToExecute.Last().RetriesLeft == 0)
+                    else if(actionsToExecute.Last().RetriesLeft == 0)
                     {
                         hasErrosDuringExecution = true;
                         
                         synchronizationStateChanged(SynchronizationStep.AsyncActionExecutedWithError, finishedAsyncActionProgressReport);
-                        actionToExecute.RemoveAt(actionToExecute.Count - 1);
-                        action = actionToExecute.LastOrDefault();
+                        actionsToExecute.RemoveAt(actionsToExecute.Count - 1);
+                        action = actionsToExecute.LastOrDefault();
                     }
                     else
                     {
                         // On a retry, action stays the same, so the block below runs the same
                         // action again with one fewer retry left.
-                        actionToExecute.Last().RetriesLeft--;
+                        actionsToExecute.Last().RetriesLeft--;
                     }
 
 
@@ -637,7 +633,7 @@ namespace SqliteExtensions.Synchronization
                         var report = new StartedAsyncActionProgressReport
                         {
                             ToExecute = numberofActionsToExecute,
-                            Executing = (numberofActionsToExecute - actionToExecute.Count),
+                            Executing = (numberofActionsToExecute - actionsToExecute.Count),
                             AsyncActionParameters = action.AsyncAction.Data
                         };
                         // This reports the start of the next action, even on a retry.
@@ -987,11 +983,11 @@ namespace SqliteExtensions.Synchronization
         private List<AsyncAction> getIncomingAsyncActionsFromLogs(string incomingLogTable, SqliteTransaction tr)
         {
             var newActions = new List<AsyncAction>();
-            foreach (var action in _registeredActions.Values)
+            foreach (var actionWrapper in _registeredActions.Values)
             {
                 // Every registered provider sees all merged logs. Each result becomes an action
                 // keyed by its runtime type.
-                newActions.AddRange(action.ProcessIncomingLogs(getLogRepository(incomingLogTable, tr)).Select(x => new AsyncAction { ActionType = x.GetType(), Data = x }));
+                newActions.AddRange(actionWrapper.ProcessIncomingLogs(getLogRepository(incomingLogTable, tr)).Select(x => new AsyncAction { ActionType = x.GetType(), Data = x }));
             }
             return newActions;
         }
@@ -999,9 +995,9 @@ namespace SqliteExtensions.Synchronization
         private List<AsyncAction> getOutgoingAsyncActionsFromLogs(string outgoingLogTable, SqliteTransaction tr)
         {
             var newActions = new List<AsyncAction>();
-            foreach (var action in _registeredActions.Values)
+            foreach (var actionWrapper in _registeredActions.Values)
             {
-                newActions.AddRange(action.ProcessOutgoingLogs(getLogRepository(outgoingLogTable, tr)).Select(x => new AsyncAction { ActionType = x.GetType(), Data = x }));
+                newActions.AddRange(actionWrapper.ProcessOutgoingLogs(getLogRepository(outgoingLogTable, tr)).Select(x => new AsyncAction { ActionType = x.GetType(), Data = x }));
             }
             return newActions;
         }
