@@ -9,7 +9,7 @@ namespace CV.MVVM
     /// </summary>
     public interface INavigationAware
     {
-        void NavigateTo(Action<string, object[]> navigationEnded, params object[] parameters);
+        void NavigateTo(Action<string, object[]> navigationRequest, params object[] parameters);
         void RequestNavigateFrom(Action navigatedFrom);
         void NavigateFrom(Action navigatedFrom);
     }

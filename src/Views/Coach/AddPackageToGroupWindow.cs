@@ -101,7 +101,7 @@ namespace TELTALIA.Views.Coach
 
         #endregion
 
-        #region Handle Handling
+        #region Event Handling
 
         /// <summary>
         /// Keeps the list and the empty-list text in step with Packages; a null collection is

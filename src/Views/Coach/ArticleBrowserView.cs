@@ -30,7 +30,7 @@ namespace TELTALIA.Views.Coach
         IUSerSettings _userSettings;
         private ItemsControl _articleList;
         private ScrollViewer _scrollViewer;
-        private Button _lastPackageItemDragedOver;
+        private Button _lastArticleItemDraggedOver;
         private FrameworkElement _groupNameTextBox;
         private FrameworkElement _groupBorder;
         private FrameworkElement _articlesContainer;
@@ -92,9 +92,9 @@ namespace TELTALIA.Views.Coach
             _groupNameTextBox.SizeChanged += groupNameTextBox_SizeChanged;
             _groupBorder.SizeChanged += groupBorder_SizeChanged;
 
-            _articleList.PreviewTouchDown += packageList_PreviewInputDown;
-            _articleList.TouchUp += scenesListbox_TouchUp;
-            _articleList.PreviewMouseDown += packageList_PreviewInputDown;
+            _articleList.PreviewTouchDown += articleList_PreviewInputDown;
+            _articleList.TouchUp += articleList_TouchUp;
+            _articleList.PreviewMouseDown += articleList_PreviewInputDown;
 
             _viewModel.PropertyChanged += onViewModelPropertyChange;
         }
@@ -300,19 +300,19 @@ namespace TELTALIA.Views.Coach
                         {
                             if (presenter == null)
                             {
-                                if (_lastPackageItemDragedOver != null)
+                                if (_lastArticleItemDraggedOver != null)
                                 {
-                                    setPopupOpen(_lastPackageItemDragedOver, false);
+                                    setPopupOpen(_lastArticleItemDraggedOver, false);
                                 }
                                 return;
                             }
-                            var button = ((VisualTreeHelper.GetChild(presenter, 0) as FrameworkElement).FindName("Grid") as Button);
+                            var button = (VisualTreeHelper.GetChild(presenter, 0) as FrameworkElement).FindName("Grid") as Button;
                             if (button == null)
                             {
-                                // This runs even when _lastPackageItemDragedOver is null, in which
+                                // This runs even when _lastArticleItemDraggedOver is null, in which
                                 // case setPopupOpen throws and the catch below handles it.
-                                setPopupOpen(_lastPackageItemDragedOver, false);
-                                _lastPackageItemDragedOver = null;
+                                setPopupOpen(_lastArticleItemDraggedOver, false);
+                                _lastArticleItemDraggedOver = null;
                                 return;
                             }
 
@@ -323,39 +323,39 @@ namespace TELTALIA.Views.Coach
 
                             // Groups (T1) are never drop targets; only article items whose add
                             // command can execute are.
-                            if (articleItemAtDragPosition.IsT1 || !isDragDropAllowed(articleItemAtDragPosition.AsT0, data as Scene))
+                            if (articleItemAtDragPosition.IsT1 || !isDragDropAllowed(articleItemAtDragPosition.AsT0, scene))
                             {
-                                setPopupOpen(_lastPackageItemDragedOver, false);
-                                _lastPackageItemDragedOver = null;
+                                setPopupOpen(_lastArticleItemDraggedOver, false);
+                                _lastArticleItemDraggedOver = null;
                                 return;
                             }
 
                             // Only one popup stays open: the previous item's popup closes before
                             // the new one opens.
-                            if (_lastPackageItemDragedOver != null)
+                            if (_lastArticleItemDraggedOver != null)
                             {
-                                setPopupOpen(_lastPackageItemDragedOver, false);
+                                setPopupOpen(_lastArticleItemDraggedOver, false);
                             }
                             setPopupOpen(button, true);
-                            _lastPackageItemDragedOver = button;
+                            _lastArticleItemDraggedOver = button;
 
                         } catch
                         {
-                            if (_lastPackageItemDragedOver != null)
+                            if (_lastArticleItemDraggedOver != null)
                             {
-                                setPopupOpen(_lastPackageItemDragedOver, false);
+                                setPopupOpen(_lastArticleItemDraggedOver, false);
                             }
-                            _lastPackageItemDragedOver = null;
+                            _lastArticleItemDraggedOver = null;
                         }
                     }
                 }
                 else
                 {
-                    if (_lastPackageItemDragedOver != null)
+                    if (_lastArticleItemDraggedOver != null)
                     {
-                        setPopupOpen(_lastPackageItemDragedOver, false);
+                        setPopupOpen(_lastArticleItemDraggedOver, false);
                     }
-                    _lastPackageItemDragedOver = null;
+                    _lastArticleItemDraggedOver = null;
                 }
             }
         }
@@ -395,7 +395,7 @@ namespace TELTALIA.Views.Coach
                             {
                                 return;
                             }
-                            var button = ((VisualTreeHelper.GetChild(presenter, 0) as FrameworkElement).FindName("Grid") as Button);
+                            var button = (VisualTreeHelper.GetChild(presenter, 0) as FrameworkElement).FindName("Grid") as Button;
                             if (button == null)
                             {
                                 return;
@@ -404,10 +404,10 @@ namespace TELTALIA.Views.Coach
                             OneOf<ArticleItemViewModel, ArticleGroup> articleItemAtDragPosition =
                                 (OneOf<ArticleItemViewModel, ArticleGroup>)presenter.DataContext;
 
-                            if (articleItemAtDragPosition.IsT1 || !isDragDropAllowed(articleItemAtDragPosition.AsT0, data as Scene))
+                            if (articleItemAtDragPosition.IsT1 || !isDragDropAllowed(articleItemAtDragPosition.AsT0, scene))
                             {
-                                setPopupOpen(_lastPackageItemDragedOver, false);
-                                _lastPackageItemDragedOver = null;
+                                setPopupOpen(_lastArticleItemDraggedOver, false);
+                                _lastArticleItemDraggedOver = null;
                                 return;
                             }
 
@@ -415,23 +415,23 @@ namespace TELTALIA.Views.Coach
                             // used while dragging.
                             _viewModel.AddSceneToArticleCommand.Execute(new AddSceneToArticleCommandParameter
                             {
-                                Scene = data as Scene,
+                                Scene = scene,
                                 ArticleItem = articleItemAtDragPosition.AsT0
                             });
 
                             // Whether or not the drop succeeded, the popup is closed again below,
                             // so this open state does not last.
                             setPopupOpen(button, true);
-                            _lastPackageItemDragedOver = button;
+                            _lastArticleItemDraggedOver = button;
                         }
                         catch
                         {
                         }
                     }
                 }
-                if (_lastPackageItemDragedOver != null)
+                if (_lastArticleItemDraggedOver != null)
                 {
-                    setPopupOpen(_lastPackageItemDragedOver, false);
+                    setPopupOpen(_lastArticleItemDraggedOver, false);
                 }
             }
         }
@@ -451,7 +451,7 @@ namespace TELTALIA.Views.Coach
             popup.IsOpen = isOpen;
         }
 
-        private void packageList_PreviewInputDown(object sender, InputEventArgs e)
+        private void articleList_PreviewInputDown(object sender, InputEventArgs e)
         {
             if (_userSettings.ApplicationType != ApplicationType.Coach) return;
             if (checkForDragStart(e))
@@ -477,7 +477,7 @@ namespace TELTALIA.Views.Coach
                 // The drag data is the package of the enclosing item, found through its
                 // ContentPresenter. If the content is not a PackageItemViewModel, package is null
                 // and the StartDrag call throws.
-                var package = (hit.GetParentByName<FrameworkElement>(_articleList, "Button")).GetParentOfType<ContentPresenter>(_articleList).Content as PackageItemViewModel;
+                var package = hit.GetParentByName<FrameworkElement>(_articleList, "Button").GetParentOfType<ContentPresenter>(_articleList).Content as PackageItemViewModel;
                 
                 var geometry = FindResource("PackageIcon") as Geometry;
                 // The drag visual is drawn with a fully transparent fill and an opaque black
@@ -490,7 +490,7 @@ namespace TELTALIA.Views.Coach
             return false; 
         }
 
-        private void scenesListbox_TouchUp(object sender, TouchEventArgs e)
+        private void articleList_TouchUp(object sender, TouchEventArgs e)
         {
             if (_userSettings.ApplicationType != ApplicationType.Coach) return;
             // Releasing touch captures when a touch ends lets the list receive later input
@@ -498,7 +498,7 @@ namespace TELTALIA.Views.Coach
             _articleList.ReleaseAllTouchCaptures();
         }
 
-        private void onDragEnd(object sender, Func<UIElement, Point> getPosition)
+        private void onDragEnd(object data, Func<UIElement, Point> getPosition)
         {
             if (_userSettings.ApplicationType != ApplicationType.Coach) return;
         }

@@ -57,8 +57,8 @@ namespace TELTALIA.Views.Coach
                 FindName("DragIconVisibilityPlaceholder") as FrameworkElement;
             _packageGroupView = FindName("PackageGroupView") as PackageGroupView;
 
-            _packageList.PreviewTouchDown += scenesListbox_PreviewTouchDown;
-            _packageList.TouchUp += scenesListbox_TouchUp;
+            _packageList.PreviewTouchDown += packageList_PreviewTouchDown;
+            _packageList.TouchUp += packageList_TouchUp;
             _packageList.PreviewMouseDown += packageList_PreviewMouseDown;
         }
 
@@ -354,7 +354,7 @@ namespace TELTALIA.Views.Coach
                 e.Handled = true;
         }
 
-        private void scenesListbox_PreviewTouchDown(object sender, TouchEventArgs e)
+        private void packageList_PreviewTouchDown(object sender, TouchEventArgs e)
         {
             if (_userSettings.ApplicationType != ApplicationType.Coach)
                 return;
@@ -376,9 +376,9 @@ namespace TELTALIA.Views.Coach
 
             if (visual.GetParentByName<FrameworkElement>(_packageList, "DragIcon") != null)
             {
-                var contentPresenter = visual.GetParentByName<FrameworkElement>(_packageList, "Button");
-                var item = contentPresenter.GetParentOfType<ContentPresenter>(_packageList);
-                var packageItemViewModel = item.Content as PackageItemViewModel;
+                var button = visual.GetParentByName<FrameworkElement>(_packageList, "Button");
+                var contentPresenter = button.GetParentOfType<ContentPresenter>(_packageList);
+                var packageItemViewModel = contentPresenter.Content as PackageItemViewModel;
                 var dragIcon = FindResource("PackageIcon") as Geometry;
                 Singleton<DragDropManager>.Instance.StartDrag(
                     packageItemViewModel.Package,
@@ -394,7 +394,7 @@ namespace TELTALIA.Views.Coach
             return false;
         }
 
-        private void scenesListbox_TouchUp(object sender, TouchEventArgs e)
+        private void packageList_TouchUp(object sender, TouchEventArgs e)
         {
             if (_userSettings.ApplicationType != ApplicationType.Coach)
                 return;
@@ -403,7 +403,7 @@ namespace TELTALIA.Views.Coach
             _packageList.ReleaseAllTouchCaptures();
         }
 
-        private void onDragEnd(object sender, Func<UIElement, Point> getPosition)
+        private void onDragEnd(object data, Func<UIElement, Point> getPosition)
         {
             _mousePosition = new Point(0, 0);
         }

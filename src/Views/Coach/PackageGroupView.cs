@@ -332,10 +332,10 @@ namespace TELTALIA.Views.Coach
 
         private void setPopupOpen(Button button, bool isOpen)
         {
-            var path = button.FindName("Popup") as Popup;
-            if (path == null)
+            var popup = button.FindName("Popup") as Popup;
+            if (popup == null)
                 return;
-            path.IsOpen = isOpen;
+            popup.IsOpen = isOpen;
         }
 
         private void packageList_PreviewInputDown(object sender, InputEventArgs e)

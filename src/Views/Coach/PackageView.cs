@@ -89,13 +89,13 @@ namespace TELTALIA.Views.Coach
         {
             // Any drag of a scene or team opens the list panel automatically, so a drop target is
             // available.
-            Singleton<DragDropManager>.Instance.OnDragStart += onDragOver;
+            Singleton<DragDropManager>.Instance.OnDragStart += onDragStart;
         }
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
             this.Initialized -= this.OnInitialized;
-            Singleton<DragDropManager>.Instance.OnDragStart -= onDragOver;
+            Singleton<DragDropManager>.Instance.OnDragStart -= onDragStart;
         }
 
         public void NavigateTo(Action<string, object[]> navigateAway, params object[] parameters)
@@ -222,7 +222,7 @@ namespace TELTALIA.Views.Coach
 
             return new Tuple<string, object[]>("PackageBrowser", new object[] { });
         }
-        private void onDragOver(object data)
+        private void onDragStart(object data)
         {
             if (data is Scene || data is Team)
             {

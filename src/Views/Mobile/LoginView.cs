@@ -60,10 +60,10 @@ namespace TELTALIA.Views.Mobile
             _passwordRegisterInput = FindName("PasswordRegisterInput") as PasswordBox;
             _passwordConfirmationRegisterInput = FindName("PasswordConfirmationRegisterInput") as PasswordBox;
 
-            _forgotPasswordButton.Click += goToLoginPanel;
-            _registerButton.Click += goToLoginPanelFromRegister;
-            _backButton.Click += goToResetPasswordPanel;
-            _backButtonInRegister.Click += goToRegisterPanel;
+            _forgotPasswordButton.Click += goToResetPasswordPanel;
+            _registerButton.Click += goToRegisterPanel;
+            _backButton.Click += goToLoginPanel;
+            _backButtonInRegister.Click += goToLoginPanelFromRegister;
             _passwordInput.PasswordChanged += passwordInput_PasswordChanged;
             _passwordRegisterInput.PasswordChanged += passwordRegisterInput_PasswordChanged;
             _passwordConfirmationRegisterInput.PasswordChanged += passwordConfirmationdRegisterInput_PasswordChanged;
@@ -84,10 +84,9 @@ namespace TELTALIA.Views.Mobile
         public void NavigateFrom(Action navigationEnded) => navigationEnded?.Invoke();
 
         /// <summary>
-        /// Hides the login panel and shows the reset-password panel, whatever the handler name
-        /// suggests.
+        /// Shows the reset-password panel in place of the login panel.
         /// </summary>
-        private void goToLoginPanel(object sender, RoutedEventArgs args )
+        private void goToResetPasswordPanel(object sender, RoutedEventArgs args )
         {
             _loginContainer.Visibility = Visibility.Collapsed;
             _resetPasswordContainer.Visibility = Visibility.Visible;
@@ -95,7 +94,7 @@ namespace TELTALIA.Views.Mobile
         /// <summary>
         /// Shows the register panel in place of the login panel.
         /// </summary>
-        private void goToLoginPanelFromRegister(object sender, RoutedEventArgs args)
+        private void goToRegisterPanel(object sender, RoutedEventArgs args)
         {
             _loginContainer.Visibility = Visibility.Collapsed;
             _registerContainer.Visibility = Visibility.Visible;
@@ -104,7 +103,7 @@ namespace TELTALIA.Views.Mobile
         /// <summary>
         /// Returns from the reset-password panel to the login panel.
         /// </summary>
-        private void goToResetPasswordPanel(object sender, RoutedEventArgs args)
+        private void goToLoginPanel(object sender, RoutedEventArgs args)
         {
             _loginContainer.Visibility = Visibility.Visible;
             _resetPasswordContainer.Visibility = Visibility.Collapsed;
@@ -112,7 +111,7 @@ namespace TELTALIA.Views.Mobile
         /// <summary>
         /// Returns from the register panel to the login panel.
         /// </summary>
-        private void goToRegisterPanel(object sender, RoutedEventArgs args)
+        private void goToLoginPanelFromRegister(object sender, RoutedEventArgs args)
         {
             _loginContainer.Visibility = Visibility.Visible;
             _registerContainer.Visibility = Visibility.Collapsed;
