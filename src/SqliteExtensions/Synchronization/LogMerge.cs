@@ -62,7 +62,7 @@ namespace SqliteExtensions.Synchronization
         private static string entityKey(LogEntry log)
         {
             var type = log.Data.GetType();
-            var id = (object)type.GetField("id")?.GetValue(log.Data) ?? type.GetProperty("id")?.GetValue(log.Data) ?? JsonConvert.SerializeObject(log.Data);
+            var id = type.GetField("id")?.GetValue(log.Data) ?? type.GetProperty("id")?.GetValue(log.Data) ?? JsonConvert.SerializeObject(log.Data);
             return log.EntityType.FullName + "|" + id;
         }
     }

@@ -32,7 +32,7 @@ namespace TELTALIA.ViewModels.Coach
         public void NavigateTo(Action<string, object[]> navigationRequest, params object[] parameters)
         {
             _navigationRequest = navigationRequest;
-            Note = parameters == null ? null : parameters.FirstOrDefault() as object;
+            Note = parameters == null ? null : parameters.FirstOrDefault();
         }
 
         public void RequestNavigateFrom(Action navigateFrom)
