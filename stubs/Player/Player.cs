@@ -118,9 +118,9 @@ namespace StandInPlayer
 
         private static void collectTexts(DependencyObject element, List<string> texts)
         {
-            if (element is TextBlock text && !string.IsNullOrEmpty(text.Text))
+            if (element is TextBlock textBlock && !string.IsNullOrEmpty(textBlock.Text))
             {
-                texts.Add(text.Text);
+                texts.Add(textBlock.Text);
             }
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
             {

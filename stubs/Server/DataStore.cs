@@ -103,7 +103,7 @@ namespace StandInServer
 
     public class DataStore
     {
-        private static readonly JsonSerializerOptions _json = new JsonSerializerOptions(JsonSerializerDefaults.Web)
+        private static readonly JsonSerializerOptions _jsonOptions = new JsonSerializerOptions(JsonSerializerDefaults.Web)
         {
             ReadCommentHandling = JsonCommentHandling.Skip,
             WriteIndented = true
@@ -139,12 +139,12 @@ namespace StandInServer
         public T Read<T>(string name) where T : new()
         {
             var path = Path.Combine(_folder, name);
-            return File.Exists(path) ? JsonSerializer.Deserialize<T>(File.ReadAllText(path), _json) : new T();
+            return File.Exists(path) ? JsonSerializer.Deserialize<T>(File.ReadAllText(path), _jsonOptions) : new T();
         }
 
         public void Write<T>(string name, T value)
         {
-            File.WriteAllText(Path.Combine(_folder, name), JsonSerializer.Serialize(value, _json));
+            File.WriteAllText(Path.Combine(_folder, name), JsonSerializer.Serialize(value, _jsonOptions));
         }
 
         public Account FindAccount(string email)

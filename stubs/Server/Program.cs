@@ -85,7 +85,7 @@ namespace StandInServer
                 var organisation = catalogue.Organisations.FirstOrDefault(o => o.Uid == uid);
                 if (organisation == null) return Results.NotFound();
                 Func<long, object> summary = articleUid => catalogue.Articles.First(a => a.Uid == articleUid).Summary();
-                return Results.Ok(organisation.Articles.Select(a => (object)new { Article = summary(a) })
+                return Results.Ok(organisation.Articles.Select(articleUid => (object)new { Article = summary(articleUid) })
                     .Concat(organisation.Groups.Select(g => new { Group = new { g.Uid, g.Name, Articles = g.Articles.Select(summary) } })));
             }));
             app.MapGet("/articles/{uid}", (long uid) => store.Locked(() =>

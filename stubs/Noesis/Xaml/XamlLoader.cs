@@ -273,11 +273,11 @@ namespace Noesis
             {
                 // Read by the stand-in's properties only (not by those of app types). Of
                 // RelativeSource, only the form {RelativeSource AncestorType=TypeName} is read.
-                var ancestorType = body.Split("AncestorType=");
+                var ancestorTypeParts = body.Split("AncestorType=");
                 (target as DependencyObject)?.SetBinding(property.Name, new BindingExpression
                 {
                     Path = argument(arguments, "Path"),
-                    AncestorType = ancestorType.Length < 2 ? null : ancestorType[1].Split('}', ',', ' ')[0].Split(':').Last()
+                    AncestorType = ancestorTypeParts.Length < 2 ? null : ancestorTypeParts[1].Split('}', ',', ' ')[0].Split(':').Last()
                 });
             }
         }
